@@ -1,0 +1,12 @@
+namespace LicenseManager
+{
+  /// <summary>
+  /// LicenseIsUnprepared is 0 and the default state.
+  /// </summary>
+  public enum UserDataStatusKindEnum
+  {
+    LicenseIsUnprepared,
+    UseActivation,
+    ActAsBorrowServerOnly,
+  }
+}
