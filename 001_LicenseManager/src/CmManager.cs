@@ -1,5 +1,4 @@
 using CodeMeter;
-using CodeMeter.Managing;
 using LicenseManager.GUI;
 using Microsoft.Win32;
 using System;

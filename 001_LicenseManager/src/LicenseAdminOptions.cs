@@ -1,6 +1,5 @@
 using System;
 using CommandLine;
-using CommandLine.Text;
 
 namespace LicenseManager
 {
@@ -31,26 +30,11 @@ namespace LicenseManager
         [Option(
              'l',
              "language",
-             DefaultValue = "ENG",
+             Default = "ENG",
              HelpText = "Dialog language.")]
         public string Language
         {
             get; set;
-        }
-
-        [ParserState]
-        public IParserState LastParserState { get; set; }
-
-
-        /// <summary>
-        /// Builds the help text and appends any parsing errors recorded in LastParserState, so it
-        /// must stay attached to the parser state.
-        /// </summary>
-        [HelpOption]
-        public string GetUsage()
-        {
-            return CommandLine.Text.HelpText.AutoBuild(this,
-                (CommandLine.Text.HelpText current) => CommandLine.Text.HelpText.DefaultParsingErrorsHandler(this, current));
         }
     }
 }

@@ -1,11 +1,7 @@
-using CmAccessBoxInfoWrapper;
-using CmAccessControl;
 using LicenseManager;
 using LicenseManager.GUI;
 using LicenseManager.GUIHelper;
 using LicenseManager.Utils;
-using LicenseManager.WibuWrapper;
-using SharedResources;
 using SharedResources.Properties;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
-using CmLibrary;
-using ControlManager;
 using LicenseManager.GUI;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using VisumLicense;
 using CommandLine;
 
 namespace LicenseManager
@@ -39,7 +36,7 @@ namespace LicenseManager
             // decides which path to take. Every branch passes this same task on.
             var versTask = cmm.ReadVersionInfoFromServer();
 
-            if (CommandLine.Parser.Default.ParseArguments(args, options)) {
+            if (new CommandLine.Parser(s => { s.CaseSensitive = false; s.HelpWriter = Console.Error; }).ParseArguments<LicenseAdminOptions>(args).WithParsed(o => options = o).Tag == CommandLine.ParserResultType.Parsed) {
                 // The installer case needs both MainVers and Language. Product alone has no
                 // effect, and if parsing fails every option is ignored and the full dialog opens.
                 isStartedByInstaller   = !String.IsNullOrEmpty(options.MainVers) && !String.IsNullOrEmpty(options.Language);

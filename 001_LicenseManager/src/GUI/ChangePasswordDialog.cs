@@ -1,6 +1,4 @@
 using System;
-using SharedGUI;
-using Utils;
 
 namespace LicenseManager.GUI
 {

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using LicenseManager.GUIHelper;
 using LicenseManager.SharedDuplicates;
-using OfflineActivationWizard;
+using static LicenseManager.GUI.OfflineActivationWizard;
 using Resource = SharedResources.Properties.Resources;
 
 namespace LicenseManager.GUI

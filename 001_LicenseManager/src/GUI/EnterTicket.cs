@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using CodeMeter;
 using SharedResources.JsonDefinitions;
-using SharedResources.ServerHttpApi;
 
 namespace LicenseManager.GUI
 {

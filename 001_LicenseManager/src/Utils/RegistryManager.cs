@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using System;
 using System.Data;
 using System.IO;
-using WibuCmNET;
 using static LicenseManager.LicenseSelector;
 
 namespace LicenseManager.Utils
