@@ -241,7 +241,7 @@ namespace LicenseManager
 
     public string LicenseIdsStr;
 
-    public List<string> OutputMessages;
+    public List<string> OutputMessages = new List<string>();
     public string LastInternalErrorMessage;
     public CodeMeter.ErrorCodes2 LastInternalErrorCode;
 

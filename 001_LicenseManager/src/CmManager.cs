@@ -54,6 +54,11 @@ namespace LicenseManager
         private readonly Api _cm;
         public const string BASE_LOG_PATH = @"VisionLicenseManager";
         /// <summary>
+        /// Download addresses of the block list and the version info; the program may point them elsewhere.
+        /// </summary>
+        public static string BlacklistUrl = "https://downloads.example/blacklist/Blacklist.xml";
+        public static string VersionInfoUrl = "https://downloads.example/visionSetups/Setups/LICENSEMANAGER/VersionInfo.xml";
+        /// <summary>
         /// Per-instance init key for CmCrypt2 calls. It is cloned before each use, so the API never
         /// holds a reference to this array.
         /// </summary>
@@ -368,7 +373,7 @@ namespace LicenseManager
             return Task.Run(async () =>
             {
                     HttpClient client = new HttpClient();
-                    var blackListUrl = "https://downloads.example/blacklist/Blacklist.xml";
+                    var blackListUrl = BlacklistUrl;
                     var response = await client.GetAsync(blackListUrl);
                     var mytext = await response.Content.ReadAsStringAsync();
 
@@ -2606,7 +2611,7 @@ namespace LicenseManager
             return Task.Run(async () =>
             {
                 HttpClient client = new HttpClient();
-                var versionInfoUrl = "https://downloads.example/visionSetups/Setups/LICENSEMANAGER/VersionInfo.xml";
+                var versionInfoUrl = VersionInfoUrl;
                 var response = await client.GetAsync(versionInfoUrl);
                 var mytext = await response.Content.ReadAsStringAsync();
 

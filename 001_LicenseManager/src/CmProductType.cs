@@ -8,5 +8,6 @@ namespace LicenseManager
         BaseItem = 0,
         ModuleItem,
         NoVisionItem,
+        VisionDummy,
     }
 }

@@ -187,7 +187,7 @@ namespace LicenseManager
             this.BoxInfo = null;
         }
 
-        public CmContainer(ushort mask, UInt32 serial, CmServer server, Version version)
+        public CmContainer(ushort mask, UInt32 serial, CmServer server = null, Version version = null)
         {
             this.Mask = mask;
             this.Serial = serial;

@@ -37,8 +37,8 @@ namespace LicenseManager
                 string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
                 using (RegistryKey rk = hklm.OpenSubKey(key))
                 {
-                    // rk is not checked for null, so this assumes the Uninstall key exists.
-                    foreach (string subkey_name in rk.GetSubKeyNames())
+                    // A missing Uninstall key (no Windows registry) finds no installations.
+                    foreach (string subkey_name in rk?.GetSubKeyNames() ?? new string[0])
                     {
                         using (RegistryKey subkey = rk.OpenSubKey(subkey_name))
                         {

@@ -311,7 +311,7 @@ namespace LicenseManager
 
         public DRAVOLIALicenseTransferData()
         {
-            LicenseType = CodeMeter.CmLicenseBorrowType.StandardLicense;
+            LicenseType = CmLicenseBorrowType.StandardLicense;
             MaxBorrowSeconds = 0;
             BorrowedLicenses = 0;
             TransferBorrowExpirationSeconds = 0;

@@ -58,12 +58,12 @@ namespace LicenseManager
         ///<summary>
         /// DRAVOLIA Gmbh's Firm Code. Identifiziert uns in den Lizenzen.
         ///</summary>
-        public const uint DRAVOLIAFirmCodeCM = 100321;
+        public const uint FIRM_CODE_2015 = 100321;
         /// <summary>
         /// A second firm code for universal firm code containers. It sits beside the code-meter
         /// firm code, so callers must choose the one that fits the container kind.
         /// </summary>
-        public const uint DRAVOLIAFirmCodeUFC = 6000459;
+        public const uint FIRM_CODE = 6000459;
 
         /// <summary>
         /// DRAVOLIA Testsystem ProductCode

@@ -256,7 +256,7 @@ namespace LicenseManager
                     }
                     else if (nativeHttpRequestReturnValue.returnmessage.returncode == 0)
                     {
-                        return JsonReturnType.Ok;
+                        return JsonReturnType.Success;
                     }
                     else if (nativeHttpRequestReturnValue.returnmessage.returncode == 403046401)
                     {

@@ -1,11 +1,11 @@
 namespace LicenseManager
 {
   /// <summary>
-  /// Ok is 0 and the default; every other member marks a failure.
+  /// Success is 0 and the default; every other member marks a failure.
   /// </summary>
   public enum JsonReturnType
   {
-    Ok,
+    Success,
     ClientError,
     TemporarilyUnreachable,
     ServerError,

@@ -121,7 +121,7 @@ namespace LicenseManager
 
 			// Modules must use the constructors that take a base product; this one only accepts
 			// base items.
-			if (cmProduct.LicenseEntryType != LicenseEntryType.BaseItem)
+			if (cmProduct.LicenseEntryType != CmProductType.BaseItem)
 				throw new InvalidDataException("LicenseEntryType must be BaseItem when using this contructor.");
 			ModuleCount = 0;
 			Product = cmProduct.ProductName;

@@ -877,11 +877,11 @@ namespace LicenseManager
             foreach (ProductLicense productLicense in _licenseData.ProdLicenses)
             {
                 int borrowtType = productLicense.Product.LicenseType;
-                if (borrowtType == (int)CmLicenseBorrowType.Standard && !productLicense.Product.IsUsableAndAvailable)
+                if (borrowtType == (int)CmLicenseBorrowType.StandardLicense && !productLicense.Product.IsUsableAndAvailable)
                 {
                     productLicense.Product.Usable = false;
                 }
-                if (borrowtType == (int)CmLicenseBorrowType.Standard && productLicense.Product.Usable)
+                if (borrowtType == (int)CmLicenseBorrowType.StandardLicense && productLicense.Product.Usable)
                 {
                     CmManager cmManager = new CmManager(null);
                     productLicense.Product.Usable = !cmManager.ActAsBorrowServerOnly(productLicense.Product, false);
@@ -948,11 +948,11 @@ namespace LicenseManager
             foreach (ProductLicense productLicense in _licenseData.ProdLicenses)
             {
                 int borrowtType = productLicense.Product.LicenseType;
-                if (borrowtType == (int)CmLicenseBorrowType.Standard && !productLicense.Product.IsUsableAndAvailable)
+                if (borrowtType == (int)CmLicenseBorrowType.StandardLicense && !productLicense.Product.IsUsableAndAvailable)
                 {
                     productLicense.Product.Usable = false;
                 }
-                if (borrowtType == (int)CmLicenseBorrowType.Standard && productLicense.Product.Usable)
+                if (borrowtType == (int)CmLicenseBorrowType.StandardLicense && productLicense.Product.Usable)
                 {
                     CmManager cmManager = new CmManager(null);
                     productLicense.Product.Usable = !cmManager.ActAsBorrowServerOnly(productLicense.Product, checkBorrowServer);

@@ -73,7 +73,7 @@ namespace LicenseManager
         /// anything is shown or logged. Otherwise each failure shows exactly one message box and
         /// returns false.
         /// </summary>
-        public static Boolean HandleJsonResult(JsonReturnType result, JsonTicketInformation ticketInformation, JsonMessage nativeHttpRequestReturnValue, String serial, Logger logger, Boolean silent)
+        public static Boolean HandleJsonResult(JsonReturnType result, JsonTicketInformation ticketInformation, JsonMessage nativeHttpRequestReturnValue, String serial, Logger logger, Boolean silent = false)
         {
             if (result == JsonReturnType.Success)
                 return true;
@@ -220,7 +220,7 @@ namespace LicenseManager
 
             String boxBoundTo;
             CodeMeterWrapper cmWrapper = new CodeMeterWrapper(ticketStatus.TicketInformationHelper.FindCurrentBinding(out boxBoundTo));
-            List<String> localSerials = cmWrapper.GetCmContainerList();
+            List<String> localSerials = cmWrapper.GetCmContainerList().ToList();
             // Local containers are searched in the order CodeMeter lists them, and the first one
             // that matches any serial to continue wins. The order of serialsToContinue does not
             // affect which container is picked.
@@ -352,7 +352,7 @@ namespace LicenseManager
                 String message = String.Format(SharedResources.Properties.Resources.SAW_LicensekeyFromDifferentFamilyActivate, ticketStatus.TicketInformationHelper.ProductFamily);
                 switch (ticketMode)
                 {
-                    case ActivationMode.LicenseActivate:
+                    case ActivationMode.LicenseActivation:
                         message = String.Format(SharedResources.Properties.Resources.SAW_LicensekeyFromDifferentFamilyActivate, ticketStatus.TicketInformationHelper.ProductFamily);
                         break;
                     case ActivationMode.LicenseReturn:
@@ -370,7 +370,7 @@ namespace LicenseManager
 
             // Already-activated is reported only in activate mode. The other modes check their own
             // conditions below.
-            if (!ticketStatus.TicketIsActivatable && ticketMode == ActivationMode.LicenseActivate)
+            if (!ticketStatus.TicketIsActivatable && ticketMode == ActivationMode.LicenseActivation)
             {
                 Misc.ShowMessageBoxWithOwner(owner, SharedResources.Properties.Resources.SAW_LicensekeyAlreadyActivated, SharedResources.Properties.Resources.MsgBoxCaption_Std, MessageBoxIcon.Information, license);
                 return SortedTicketInformationHelper.TicketUpdateResultEnum.TicketUpdateResultHandledTicketWithoutFurtherAction;

@@ -15,7 +15,14 @@ namespace LicenseManager
         private readonly Api _cmApi;
         private readonly FileLogging _logging;
 
-        public WibuLicenseManager(uint firmCode, string baseLogPath)
+        public enum FirmCodes : uint { CmStick = 100321, Soft = 6000459 }
+
+        /// <summary>
+        /// Mask 3 is the stick that holds CmDongle and CmSoft licences (see BorrowOptionsDialog).
+        /// </summary>
+        public enum Mask : ushort { CmDongleAndCmSoft = 3 }
+
+        public WibuLicenseManager(uint firmCode, string baseLogPath = null)
         {
             _firmCode = firmCode;
             _logging = new FileLogging(baseLogPath, firmCode);

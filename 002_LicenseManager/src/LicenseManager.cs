@@ -29,8 +29,20 @@ namespace LicenseManager
 
             var cmm = new CmManager(null);
 
-            // This makes the process DPI aware before any form is created.
-            SetProcessDPIAware();
+            // This makes the process DPI aware before any form is created (user32 exists on Windows only).
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+                SetProcessDPIAware();
+            }
+
+            // The CodeMeter command-line tool's path from the settings; empty keeps its installation folder.
+            if (!String.IsNullOrEmpty(Properties.Settings.Default.Cmu32Path)) {
+                LicenseAdminDialog.Cmu32Path = Path.Combine(Application.StartupPath, Properties.Settings.Default.Cmu32Path);
+            }
+
+            // The licence gateway and the download addresses of version info and blocklist from the settings.
+            EnterTicket.UrlServer = Properties.Settings.Default.GatewayUrl;
+            CmManager.BlacklistUrl = Properties.Settings.Default.BlacklistUrl;
+            CmManager.VersionInfoUrl = Properties.Settings.Default.VersionInfoUrl;
 
             // The version request starts before argument parsing so it can run while the tool
             // decides which path to take. Every branch passes this same task on.

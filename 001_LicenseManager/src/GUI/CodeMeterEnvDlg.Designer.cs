@@ -370,7 +370,7 @@ namespace LicenseManager.GUI
 
             try
             {
-                this._viewModel.CreateContextFile(containerInfo: containerInfo, savePath: folder, out List<string> raUAndRaRFiles);
+                this._viewModel.CreateContextFile(containerInfo: containerInfo, folder: folder, out List<string> raUAndRaRFiles);
                 foreach (string file in raUAndRaRFiles)
                 {
                     if (!File.Exists(file))
@@ -744,7 +744,7 @@ namespace LicenseManager.GUI
             this.EnableDisableSearchListControls();
             try
             {
-                await this._viewModel.RefreshServerSearchList();
+                await this._viewModel.RefreshServerSearchList(default);
             }
             catch
             {

@@ -344,21 +344,6 @@ namespace LicenseManager.GUIHelper
 			}
 		}
 
-		static System.Windows.Forms.DialogResult ConvertResult(TaskDialogResult result)
-		{
-			switch (result)
-			{
-				case TaskDialogResult.Ok: return DialogResult.OK;
-				case TaskDialogResult.Yes: return DialogResult.Yes;
-				case TaskDialogResult.Retry: return DialogResult.Retry;
-				case TaskDialogResult.Cancel: return DialogResult.Cancel;
-				case TaskDialogResult.No: return DialogResult.No;
-				case TaskDialogResult.Close: return DialogResult.Abort;
-				case TaskDialogResult.None: return DialogResult.None;
-				default: throw new ArgumentException("Cannot convert return value of TaskDialog.");
-			}
-		}
-
 		#endregion Functions
 	}
 }

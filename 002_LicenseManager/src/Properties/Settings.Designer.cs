@@ -12,5 +12,41 @@ namespace LicenseManager.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string Cmu32Path {
+            get {
+                return ((string)(this["Cmu32Path"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://activate.licensing.example/")]
+        public string GatewayUrl {
+            get {
+                return ((string)(this["GatewayUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://downloads.example/blacklist/Blacklist.xml")]
+        public string BlacklistUrl {
+            get {
+                return ((string)(this["BlacklistUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://downloads.example/visionSetups/Setups/LICENSEMANAGER/VersionInfo.xml")]
+        public string VersionInfoUrl {
+            get {
+                return ((string)(this["VersionInfoUrl"]));
+            }
+        }
     }
 }

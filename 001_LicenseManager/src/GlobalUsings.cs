@@ -1,0 +1,2 @@
+// The gateway's JSON types are used throughout the library without a using of their namespace.
+global using SharedResources.JsonDefinitions;

@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using LicenseManager;
+
+namespace ProductStart
+{
+    /// <summary> Calls the licence library as a product does at start-up and from its menu. </summary>
+    internal static class Program
+    {
+        [STAThread]
+        private static void Main(string[] args)
+        {
+            string ticket = args.Length > 0 ? args[0] : "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY";
+            string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DRAVOLIA Vision", "Visum 2024");
+
+            var silent = LicenseSelector.SelectLicenses("VISUM", "24.00", dataPath, "ENG", false, false, 0, false, true, false);
+            Console.WriteLine("SelectLicenses (silent): {0} {1} licence(s) {2}", silent.ReturnCode, silent.Licenses.Count, silent.ErrorMsg);
+
+            var dialog = LicenseSelector.SelectLicenses("VISUM", "24.00", dataPath, "ENG", false, false, 0, true, true, true);
+            Console.WriteLine("SelectLicenses (dialog): {0} {1} licence(s) {2}", dialog.ReturnCode, dialog.Licenses.Count, dialog.ErrorMsg);
+
+            Console.WriteLine("ManageLicenses: {0}", LicenseSelector.ManageLicenses("VISUM", "24.00", dataPath, "ENG", 0));
+            Console.WriteLine("TicketUpdateAvailable: {0}", LicenseSelector.TicketUpdateAvailable("VISUM", "130-1234567", ticket, ""));
+
+            var message = LicenseSelector.ShowMessage(true, LicenseSelector.MessageType.ErrorCodeText, "ENG", new[] { "200", "Access refused" });
+            Console.WriteLine("ShowMessage: {0} | {1}", message.Caption, message.Text);
+        }
+    }
+}

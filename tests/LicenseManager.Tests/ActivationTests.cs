@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+using Gateway;
+using LicenseManager.GUI;
+using Xunit;
+
+namespace LicenseManager.Tests
+{
+    public class ActivationTests
+    {
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ActivationIntoANewSoftwareContainerEndsInTheGatewayRefusal()
+        {
+            // A ticket with one unbound licence whose binding is a software container, as the gateway describes it.
+            var ticket = new JavaScriptSerializer().Deserialize<JsonTicketInformation>(
+                "{\"returnmessage\":{\"returncode\":0},\"result\":{\"tickets\":[{\"id\":\"T1\",\"licenses\":[" +
+                "{\"id\":7,\"itemid\":\"20000\",\"name\":\"DRAVOLIA Visum Base\",\"cmcontainer\":\"\",\"actionactivate\":true}]}]," +
+                "\"cmcontainertypes\":[{\"name\":\"CmActLicense\",\"firmcode\":6000459,\"cmactid\":\"2001\"}]}}");
+            var helper = new SortedTicketInformationHelper();
+            helper.InsertTicket(new SortableJsonTicketInformation(ticket));
+            var requests = new List<string>();
+            int port = FreePort();
+            using (new GatewayStandIn(port) { RequestLog = r => { lock (requests) requests.Add(r); } })
+            {
+                EnterTicket.UrlServer = string.Format("http://127.0.0.1:{0}/", port);
+                var para = new WibuWrapperParaObject(new ProductName("VISUM"), helper, new CmSerialHelper(""), "ENG")
+                {
+                    TicketsWithLicenseIDs = new List<Tuple<JsonTicketInformation, string>>(),
+                    TicketMode = ActivationMode.LicenseActivation,
+                    Ticket = "T1"
+                };
+
+                // As ActivationProgressDialog runs it: prepare on the caller's thread, activate on a pool thread.
+                Assert.True(WibuFunctionsWrapper.PrepareActivateTicketsSingle(ref para));
+                Assert.Equal("7", para.LicenseIdsStr);
+                var activation = Task.Run(() => WibuFunctionsWrapper.ActivateTickets(ref para));
+                var boxes = CloseMessageBoxes(activation);
+
+                Assert.False(activation.Result);
+                Assert.Single(boxes);
+                Assert.Contains(requests, r => r.StartsWith("POST /doGetLicenseInformationFile2.php firmcode=6000459&cmactid=2001&"));
+                Assert.DoesNotContain(requests, r => r.Contains("doLicenseUpdate2.php"));
+                Assert.Contains("InternalErrorCode: 10312", File.ReadAllText(para.Logger.LogPath));
+            }
+        }
+
+        [Fact]
+        public void BlacklistFromTheDownloadServerIsReadAndApplied()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ActivationTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "Blacklist.xml"),
+                "<Blacklist><MaintenanceMode>true</MaintenanceMode><BlockContainer>true</BlockContainer>" +
+                "<Container><Serial><No>130-5</No><Firmcode>6000459</Firmcode><BlockContainer>true</BlockContainer></Serial></Container></Blacklist>");
+            int port = FreePort();
+            using (new GatewayStandIn(port, folder) { RequestLog = null })
+            {
+                CmManager.BlacklistUrl = string.Format("http://127.0.0.1:{0}/blacklist/Blacklist.xml", port);
+                var cmManager = new CmManager(null);
+                Blacklist blacklist = cmManager.ReadBlacklistFromServer(null).Result;
+                Assert.True(blacklist.MaintenanceMode);
+                Assert.Equal("130-5", blacklist.Container.Single().No);
+
+                // The CodeMeter stand-in holds no container, so none of this machine is blocked.
+                cmManager.ProcessBlacklist(blacklist, out List<CmContainer> containerToBlock, new Logger("VISUM"));
+                Assert.Empty(containerToBlock);
+            }
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Closes the message boxes shown while the task runs and returns their captions.
+        /// </summary>
+        private static List<string> CloseMessageBoxes(Task task)
+        {
+            var captions = new List<string>();
+            while (!task.Wait(100))
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    captions.Add(form.Text);
+                    form.Invoke((Action)form.Close);
+                }
+            }
+            return captions;
+        }
+    }
+}

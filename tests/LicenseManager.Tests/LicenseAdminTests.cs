@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LicenseManager.GUI;
+using Xunit;
+
+namespace LicenseManager.Tests
+{
+    public class LicenseAdminTests
+    {
+        [Fact]
+        public void CheckCfgReadsTheShippedConfigurationNextToTheExecutable()
+        {
+            string path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "LicenseAdminConfig.xml");
+            File.Delete(path);
+            Assert.False(new LicenseAdminDialog(null, null).CheckCfg());
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicenseAdminConfig.xml"), path);
+            try
+            {
+                Assert.True(new LicenseAdminDialog(null, null).CheckCfg());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void ServerSearchListIsStoredThroughTheToolAndReadBack()
+        {
+            LicenseAdminDialog.Cmu32Path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cmu32.exe");
+            CmManager.RemoveServerSearchlistEntries(out _, out _);
+            try
+            {
+                var viewModel = new CodeMeterEnvDlgViewModel(new CodeMeterEnvDlgModel(null, null));
+                Assert.True(viewModel.AddEntryServerRegistryInfo(0, "licserver", out _, out _, out _));
+                Assert.Equal(0, viewModel.SetBroadcastEntry(true, out _, out _));
+                Assert.Equal(new[] { "255.255.255.255", "licserver" }, CmManager.GetServerSearchList().OrderBy(s => s));
+            }
+            finally
+            {
+                CmManager.RemoveServerSearchlistEntries(out _, out _);
+            }
+        }
+    }
+}
