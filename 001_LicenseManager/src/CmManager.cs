@@ -132,9 +132,10 @@ namespace LicenseManager
         {
             List<string> list = new List<string>();
             // The 64-bit view is requested explicitly, so a 32-bit process reads the same key as
-            // the 64-bit service.
-            var localMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            var serverSearchListKey =
+            // the 64-bit service. Each key is closed after reading, so a later call sees changes
+            // made by the command-line tool.
+            using var localMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using var serverSearchListKey =
                 localMachineKey.OpenSubKey("SOFTWARE\\WIBU-SYSTEMS\\CodeMeter\\Server\\CurrentVersion\\ServerSearchList");
             if (serverSearchListKey != null)
             {
@@ -145,8 +146,8 @@ namespace LicenseManager
                     // silently. A missing value adds null to the list.
                     try
                     {
-                        var serverSearchList = (string)serverSearchListKey.OpenSubKey(name).GetValue("Address");
-                        list.Add(serverSearchList);
+                        using var serverKey = serverSearchListKey.OpenSubKey(name);
+                        list.Add((string)serverKey.GetValue("Address"));
                     }
                     catch (Exception)
                     { }
@@ -2101,8 +2102,8 @@ namespace LicenseManager
             }
             var toBeWritten = CalculateUserData(lic, usedActivationKey);
             // Reloads the license to get the current item reference and product code from the
-            // container. The result is not checked for null.
-            var license = UpdateSingleLicense(lic, true).Product;
+            // container; a container that is gone keeps the given license, so the access below fails.
+            var license = UpdateSingleLicense(lic, true).Product ?? lic;
 
             var cm = new Api();
 

@@ -46,12 +46,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public TaskDialogProgressBar() { }
 
-        public TaskDialogProgressBar(int minimum, int maximum, int value)
-        {
-            Minimum = minimum;
-            Maximum = maximum;
-            _value = value;
-        }
+        public TaskDialogProgressBar(int minimum, int maximum, int value) { Minimum = minimum; Maximum = maximum; _value = value; }
 
         public TaskDialogProgressBarState State { get; set; }
 
@@ -107,8 +102,8 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             var top = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
             var body = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false };
             var bottom = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Anchor = AnchorStyles.Right };
-            var icon = Icon == TaskDialogStandardIcon.Error ? SystemIcons.Error : Icon == TaskDialogStandardIcon.Warning ? SystemIcons.Warning
-                : Icon == TaskDialogStandardIcon.Information ? SystemIcons.Information : Icon == TaskDialogStandardIcon.Shield ? SystemIcons.Shield : null;
+            var icon = Icon switch { TaskDialogStandardIcon.Error => SystemIcons.Error, TaskDialogStandardIcon.Warning => SystemIcons.Warning,
+                TaskDialogStandardIcon.Information => SystemIcons.Information, TaskDialogStandardIcon.Shield => SystemIcons.Shield, _ => null };
             if (icon != null)
                 top.Controls.Add(new PictureBox { Image = icon.ToBitmap(), SizeMode = PictureBoxSizeMode.AutoSize });
             if (InstructionText != null)
@@ -149,8 +144,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             };
             form.FormClosed += (sender, e) =>
             {
-                if (footer != null)
-                    FooterCheckBoxChecked = footer.Checked;
+                FooterCheckBoxChecked = footer?.Checked ?? FooterCheckBoxChecked;
                 if (ProgressBar != null)
                     ProgressBar.Bar = null;
             };

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Gateway;
+using SharedResources.JsonDefinitions;
 using LicenseManager.GUI;
 using Xunit;
 

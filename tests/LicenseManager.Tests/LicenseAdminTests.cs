@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -9,13 +8,15 @@ namespace LicenseManager.Tests
 {
     public class LicenseAdminTests
     {
+        private static readonly string TestDir = Path.GetDirectoryName(typeof(LicenseAdminTests).Assembly.Location);
+
         [Fact]
         public void CheckCfgReadsTheShippedConfigurationNextToTheExecutable()
         {
             string path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "LicenseAdminConfig.xml");
             File.Delete(path);
             Assert.False(new LicenseAdminDialog(null, null).CheckCfg());
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicenseAdminConfig.xml"), path);
+            File.Copy(Path.Combine(TestDir, "LicenseAdminConfig.xml"), path);
             try
             {
                 Assert.True(new LicenseAdminDialog(null, null).CheckCfg());
@@ -29,7 +30,7 @@ namespace LicenseManager.Tests
         [Fact]
         public void ServerSearchListIsStoredThroughTheToolAndReadBack()
         {
-            LicenseAdminDialog.Cmu32Path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cmu32.exe");
+            LicenseAdminDialog.Cmu32Path = Path.Combine(TestDir, "cmu32.exe");
             CmManager.RemoveServerSearchlistEntries(out _, out _);
             try
             {

@@ -957,7 +957,11 @@ namespace LicenseManager.GUI
 
         public static string FindInitialFolder()
         {
-            SHGetKnownFolderPath(KnownFolder.Downloads, 0, IntPtr.Zero, out string pathWithEnv);
+            string pathWithEnv;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                SHGetKnownFolderPath(KnownFolder.Downloads, 0, IntPtr.Zero, out pathWithEnv);
+            else // No shell32 under Mono: the usual Downloads folder in the home directory stands in.
+                pathWithEnv = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
             var initialDirectory = pathWithEnv;
             if (string.IsNullOrEmpty(pathWithEnv))
             {

@@ -42,8 +42,10 @@ namespace LicenseManager.GUI
 			}
 
 			// On .NET Framework, ProcessStartInfo uses the shell by default, so the help URL opens
-			// in the default browser.
-			var ps = new ProcessStartInfo(help);
+			// in the default browser. Elsewhere (Mono) the shell start fails for URLs, so the desktop's
+			// opener gets the URL.
+			var ps = Environment.OSVersion.Platform == PlatformID.Win32NT ? new ProcessStartInfo(help)
+				: new ProcessStartInfo("xdg-open", help) { UseShellExecute = false };
 			Process.Start(ps);
 		}
 
@@ -3421,7 +3423,7 @@ namespace LicenseManager.GUI
 			// 
 			resources.ApplyResources(this.tableLayoutSettingsHeading, "tableLayoutSettingsHeading");
 			this.tableLayoutSettingsHeading.Controls.Add(this.lblVersionFromProduct, 2, 0);
-			this.tableLayoutSettingsHeading.Controls.Add(this.sepStartSettings, 0, 0);
+			this.tableLayoutSettingsHeading.Controls.Add(this.sepStartSettings, 1, 0);
 			this.tableLayoutSettingsHeading.Controls.Add(this.lblSettings, 0, 0);
 			this.tableLayoutSettingsHeading.Name = "tableLayoutSettingsHeading";
 			// 

@@ -137,8 +137,8 @@ namespace LicenseManager.GUI
         {
             if (cBoxLanguage.Items.Count > 0)
             {
+                // Selecting the entry applies its language.
                 cBoxLanguage.SelectedIndex = 0;
-                ApplyLanguage(((LanguageItem)cBoxLanguage.Items[0]).CommonDialogsCode);
             }
         }
 

@@ -134,7 +134,10 @@ namespace LicenseManager.GUI
 		{
 			var path = Path.GetDirectoryName(_activationFileName);
 #pragma warning disable S4036 // Make sure the directory name is safe before spawning an explorer process
-			Process.Start("explorer.exe", path);
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				Process.Start("explorer.exe", path);
+			else // No Explorer here (Mono): the desktop's opener shows the folder.
+				Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
 #pragma warning restore S4036
 		}
 

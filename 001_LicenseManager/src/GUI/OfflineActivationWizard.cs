@@ -665,7 +665,10 @@ namespace LicenseManager.GUI
     {
       // "/select," makes Explorer open the folder with the answer file highlighted.
       string arg = "/select, \"" + LicenseUpdateFile + "\"";
-      System.Diagnostics.Process.Start("explorer.exe", arg);
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+        System.Diagnostics.Process.Start("explorer.exe", arg);
+      else // No Explorer here (Mono): the desktop's opener shows the answer file's folder.
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + Path.GetDirectoryName(LicenseUpdateFile) + "\"") { UseShellExecute = false });
 
       // Once the user has been to the answer file, steps 2 to 4 are highlighted and the receipt
       // button is enabled.
@@ -962,7 +965,9 @@ namespace LicenseManager.GUI
         string filePath = Path.GetDirectoryName(fileName);
         if (!string.IsNullOrEmpty(filePath))
         {
-          Directory.GetAccessControl(filePath);
+          // Mono has no access control lists and throws PlatformNotSupportedException.
+          if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            Directory.GetAccessControl(filePath);
           return true;
         }
       }
