@@ -63,7 +63,7 @@ namespace LicenseManager
             {
                 JsonUpdate lif = null;
                 if (!GetLifFile(para, ref lif))
-                    return Fail(para, "The licence information file for a new software container was refused.");
+                    return Fail(para, "The license information file for a new software container was refused.");
                 string newSerial;
                 if (!new CodeMeterWrapper(para.GetCurrentBinding()).RegisterCmActLicense(lif.result.content, out newSerial, out para.LastInternalErrorCode))
                     return Fail(para, string.Format("The software container could not be created (CodeMeter error {0}).", para.LastInternalErrorCode));
@@ -176,21 +176,21 @@ namespace LicenseManager
             string context, newSerial;
             JsonUpdate update; JsonMessage message;
             if (!cm.GetRemoteContext(para.Serial, out context))
-                return Fail(para, string.Format("The licence request of container {0} could not be read.", para.Serial));
+                return Fail(para, string.Format("The license request of container {0} could not be read.", para.Serial));
 
             var ret = call(context, out update, out message);
             if (!SortedTicketInformationHelperUtilities.HandleJsonResult(ret, null, message, para.Serial, para.Logger, false))
-                return Fail(para, string.Format("Licence server: {0}", message?.returnmessage?.errortext ?? ret.ToString()));
+                return Fail(para, string.Format("License server: {0}", message?.returnmessage?.errortext ?? ret.ToString()));
 
             if (!cm.SetRemoteUpdate(update.result.content, out newSerial, out para.LastInternalErrorCode))
-                return Fail(para, string.Format("The licence update could not be imported (CodeMeter error {0}).", para.LastInternalErrorCode));
+                return Fail(para, string.Format("The license update could not be imported (CodeMeter error {0}).", para.LastInternalErrorCode));
 
             JsonConfirmation confirmation;
             if (!cm.GetRemoteContext(para.Serial, out context))
                 return Fail(para, string.Format("The receipt of container {0} could not be read.", para.Serial));
             ret = new GatewayCall(GUI.EnterTicket.UrlServer).ConfirmLicenseUpdate(context, ticket, para.Serial, out confirmation, out message);
             if (!SortedTicketInformationHelperUtilities.HandleJsonResult(ret, null, message, para.Serial, para.Logger, false))
-                return Fail(para, "The receipt was not confirmed by the licence server.");
+                return Fail(para, "The receipt was not confirmed by the license server.");
             Report(para, "Done.");
             return true;
         }

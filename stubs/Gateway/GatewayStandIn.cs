@@ -81,7 +81,7 @@ namespace Gateway
             // The form fields are the gateway's (id, lcaction, cmserial, ...); whatever they hold, the
             // answer is a refusal.
             var id = body.Split('&').Select(f => f.Split(new[] { '=' }, 2)).Where(f => f[0] == "id").Select(f => f.Length > 1 ? f[1] : "").FirstOrDefault();
-            var text = string.Format("No licence available for ticket '{0}': this licence gateway stand-in holds no licences and refuses every request.", id);
+            var text = string.Format("No license available for ticket '{0}': this license gateway stand-in holds no licenses and refuses every request.", id);
             Write(ctx, Encoding.UTF8.GetBytes(string.Format(Refusal, text.Replace("\\", "\\\\").Replace("\"", "\\\""))), "application/json");
         }
 

@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
 using System.Web.Script.Serialization;
-using System.Windows.Forms;
 using Gateway;
 using SharedResources.JsonDefinitions;
 using LicenseManager.GUI;
@@ -47,13 +45,13 @@ namespace LicenseManager.Tests
                     Ticket = "T1"
                 };
 
-                // As ActivationProgressDialog runs it: prepare on the caller's thread, activate on a pool thread.
+                // As ActivationProgressDialog runs it for each ticket: prepare the single ticket, then activate.
                 Assert.True(WibuFunctionsWrapper.PrepareActivateTicketsSingle(ref para));
                 Assert.Equal("7", para.LicenseIdsStr);
-                var activation = Task.Run(() => WibuFunctionsWrapper.ActivateTickets(ref para));
-                var boxes = CloseMessageBoxes(activation);
+                bool activated = true;
+                var boxes = ModalCloser.Run(() => activated = WibuFunctionsWrapper.ActivateTickets(ref para));
 
-                Assert.False(activation.Result);
+                Assert.False(activated);
                 Assert.Single(boxes);
                 Assert.Contains(requests, r => r.StartsWith("POST /doGetLicenseInformationFile2.php firmcode=6000459&cmactid=2001&"));
                 Assert.DoesNotContain(requests, r => r.Contains("doLicenseUpdate2.php"));
@@ -83,23 +81,6 @@ namespace LicenseManager.Tests
                 Assert.Empty(containerToBlock);
             }
             Directory.Delete(folder, true);
-        }
-
-        /// <summary>
-        /// Closes the message boxes shown while the task runs and returns their captions.
-        /// </summary>
-        private static List<string> CloseMessageBoxes(Task task)
-        {
-            var captions = new List<string>();
-            while (!task.Wait(100))
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    captions.Add(form.Text);
-                    form.Invoke((Action)form.Close);
-                }
-            }
-            return captions;
         }
     }
 }
