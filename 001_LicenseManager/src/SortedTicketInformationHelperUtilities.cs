@@ -59,6 +59,9 @@ namespace LicenseManager
         /// </summary>
         public static void LogJsonMessage(Logger logger, JsonMessage nativeHttpRequestReturnValue)
         {
+            // Without a reply (server not found, unreachable) there is no message to log.
+            if (nativeHttpRequestReturnValue?.returnmessage == null)
+                return;
             String msg = "JsonMessage: \n" +
                          String.Format("ReturnCode: {0}\n", nativeHttpRequestReturnValue.returnmessage.returncode) +
                          "ErrorText: " + nativeHttpRequestReturnValue.returnmessage.errortext + "\n" + String.Format(
