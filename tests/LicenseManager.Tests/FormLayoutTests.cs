@@ -41,15 +41,14 @@ namespace LicenseManager.Tests
                 () => new OfflineActivationWizard(para),
                 () => new ActivationProgressDialog(ref para),
             };
+            // The forms are not disposed, as the program leaves them: Mono's grid raises row events while disposing.
             foreach (var create in forms)
             {
-                using (var form = create())
-                {
-                    // Dock and size come only from the form's .resx; an empty one would leave them at the defaults.
-                    Assert.Equal(DockStyle.Fill, form.Controls[0].Dock);
-                    var shown = ModalCloser.Run(() => form.ShowDialog());
-                    Assert.Contains(form.Text, shown);
-                }
+                var form = create();
+                // Dock and size come only from the form's .resx; an empty one would leave them at the defaults.
+                Assert.Equal(DockStyle.Fill, form.Controls[0].Dock);
+                var shown = ModalCloser.Run(() => form.ShowDialog());
+                Assert.Contains(form.Text, shown);
             }
         }
     }
