@@ -98,10 +98,10 @@ namespace LicenseManager
             }
             string link = !string.IsNullOrEmpty(serverVersion.DownloadLink) ? serverVersion.DownloadLink
                 : language == "DEU" ? Definitions.DownloadPageDeu : Definitions.DownloadPage;
-            string text = $"{lmName} {ToVersion(serverVersion)} is available (installed: {currentVersion}).\r\n\r\n{link}\r\n\r\nOpen the download page?";
+            string text = string.Format(SharedResources.Properties.Resources.MsgBoxText_NewVersionAvailable, lmName, ToVersion(serverVersion), currentVersion, link);
             if (MessageBox.Show(owner, text, lmName, MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
             {
-                Process.Start(link);
+                ShellOpen(link);
             }
         }
 
@@ -164,6 +164,16 @@ namespace LicenseManager
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Opens a URL or folder as the desktop does: through the shell on Windows; elsewhere (Mono,
+        /// whose shell start fails for these) through the desktop's opener.
+        /// </summary>
+        public static void ShellOpen(string target)
+        {
+            Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT ? new ProcessStartInfo(target) { UseShellExecute = true }
+                : new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
         }
 
         private static Version ToVersion(VersionInfo versionInfo)

@@ -211,17 +211,13 @@ namespace LicenseManager.GUI
 
         public void OpenWebAdminServerSearchlist()
         {
-            Process.Start(WebAdminStartInfo(@"http://localhost:22352/configuration/server_search_list.html"));
+            Misc.ShellOpen(@"http://localhost:22352/configuration/server_search_list.html");
         }
 
         public void OpenWebAdminPortSettings()
         {
-            Process.Start(WebAdminStartInfo(@"http://localhost:22352/configuration/extra.html"));
+            Misc.ShellOpen(@"http://localhost:22352/configuration/extra.html");
         }
-
-        // Mono's shell start fails for URLs, so outside Windows the desktop's opener gets them.
-        private static ProcessStartInfo WebAdminStartInfo(string url) => Environment.OSVersion.Platform == PlatformID.Win32NT
-            ? new ProcessStartInfo { FileName = url, UseShellExecute = true } : new ProcessStartInfo("xdg-open", url) { UseShellExecute = false };
 
         public bool AddEntryServerRegistryInfo(int position, string adress, out ServerSearchListInfo.Status status, out string stdOut, out string stdError)
         {

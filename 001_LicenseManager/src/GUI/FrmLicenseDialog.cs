@@ -41,12 +41,8 @@ namespace LicenseManager.GUI
 					help = "https://www.vendor.example/vision-help/LicenseMgt_ZHO/Content/0_TitelCopyright/Index.htm";
 			}
 
-			// On .NET Framework, ProcessStartInfo uses the shell by default, so the help URL opens
-			// in the default browser. Elsewhere (Mono) the shell start fails for URLs, so the desktop's
-			// opener gets the URL.
-			var ps = Environment.OSVersion.Platform == PlatformID.Win32NT ? new ProcessStartInfo(help)
-				: new ProcessStartInfo("xdg-open", help) { UseShellExecute = false };
-			Process.Start(ps);
+			// The help URL opens in the default browser.
+			Misc.ShellOpen(help);
 		}
 
 		/// <summary>gewünschte Sprache</summary>

@@ -137,7 +137,7 @@ namespace LicenseManager.GUI
 			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
 				Process.Start("explorer.exe", path);
 			else // No Explorer here (Mono): the desktop's opener shows the folder.
-				Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
+				Misc.ShellOpen(path);
 #pragma warning restore S4036
 		}
 

@@ -668,7 +668,7 @@ namespace LicenseManager.GUI
       if (Environment.OSVersion.Platform == PlatformID.Win32NT)
         System.Diagnostics.Process.Start("explorer.exe", arg);
       else // No Explorer here (Mono): the desktop's opener shows the answer file's folder.
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + Path.GetDirectoryName(LicenseUpdateFile) + "\"") { UseShellExecute = false });
+        Misc.ShellOpen(Path.GetDirectoryName(LicenseUpdateFile));
 
       // Once the user has been to the answer file, steps 2 to 4 are highlighted and the receipt
       // button is enabled.
