@@ -14,7 +14,9 @@ namespace LicenseManager.Tests
             var result = LicenseSelector.SelectLicenses("VISUM", "240", dataPath, "ENG", false, false, 0, false, true, false);
             Assert.Equal(ReturnCodeEnum.NoLicenseFound, result.ReturnCode);
             Assert.Empty(result.Licenses);
-            Assert.Equal(ReturnCodeEnum.InvalidProduct, LicenseSelector.SelectLicenses("VISION", "240", dataPath, "ENG", false, false, 0, false, true, false).ReturnCode);
+            var invalid = LicenseSelector.SelectLicenses("VISION", "240", dataPath, "ENG", false, false, 0, false, true, false);
+            Assert.Equal(ReturnCodeEnum.InvalidProduct, invalid.ReturnCode);
+            Assert.Equal("Invalid product: VISION", invalid.ErrorMsg);
         }
     }
 }
