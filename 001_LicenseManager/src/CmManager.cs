@@ -140,6 +140,8 @@ namespace LicenseManager
             if (serverSearchListKey != null)
             {
                 string[] subKeyNames = serverSearchListKey.GetSubKeyNames();
+                // In name order, as Windows gives them (Mono's registry does not sort them).
+                Array.Sort(subKeyNames, StringComparer.OrdinalIgnoreCase);
                 foreach (string name in subKeyNames)
                 {
                     // A subkey without an Address value, or one that cannot be opened, is skipped

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 using LicenseManager.GUI;
 using Xunit;
@@ -36,8 +35,9 @@ namespace LicenseManager.Tests
             {
                 var viewModel = new CodeMeterEnvDlgViewModel(new CodeMeterEnvDlgModel(null, null));
                 Assert.True(viewModel.AddEntryServerRegistryInfo(0, "licserver", out _, out _, out _));
+                Assert.True(viewModel.AddEntryServerRegistryInfo(1, "licserver2", out _, out _, out _));
                 Assert.Equal(0, viewModel.SetBroadcastEntry(true, out _, out _));
-                Assert.Equal(new[] { "255.255.255.255", "licserver" }, CmManager.GetServerSearchList().OrderBy(s => s));
+                Assert.Equal(new[] { "licserver", "licserver2", "255.255.255.255" }, CmManager.GetServerSearchList());
             }
             finally
             {

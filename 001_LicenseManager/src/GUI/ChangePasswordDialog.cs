@@ -50,6 +50,7 @@ namespace LicenseManager.GUI
         private void btnOk_Click(object sender, EventArgs e)
         {
             _okOnClosing = true;
+            DialogResult = System.Windows.Forms.DialogResult.OK;
         }
 
         private void btnCancel_Click(object sender, EventArgs e)

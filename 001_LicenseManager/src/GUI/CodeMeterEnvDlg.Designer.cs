@@ -607,13 +607,15 @@ namespace LicenseManager.GUI
             this.EnableDisableProggressSpinner(false);
             this.buttonClose.Enabled = true;
 
-            bool hasSelectedRow = this.dgvServerSearchlistRegistry.SelectedRows.Count == 1;
+            // The grid selects one row at most. The row's own Selected flag is read, because Mono
+            // raises RowStateChanged before it updates SelectedRows.
+            int position;
+            ServerSearchListInfo serverEntry = this.GetSelectedServerListEntry(out position);
+            bool hasSelectedRow = serverEntry != null;
             bool isRegistryServerEntry = false;
             bool isBroadCast = false;
             if (hasSelectedRow)
             {
-                int position;
-                ServerSearchListInfo serverEntry = this.GetSelectedServerListEntry(out position);
                 if (serverEntry.RegistryEntry)
                 {
                     isRegistryServerEntry = true;
@@ -642,8 +644,10 @@ namespace LicenseManager.GUI
 
         private ServerSearchListInfo GetSelectedServerListEntry(out int position)
         {
-            position = this.dgvServerSearchlistRegistry.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => r.Selected).Index;
-            return this._viewModel.GetEntryServerRegistryInfo(position);
+            // No selected row gives null and position -1. A row that the list no longer holds gives
+            // null too: Mono selects rows while it removes one, before the grid drops it.
+            position = this.dgvServerSearchlistRegistry.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => r.Selected)?.Index ?? -1;
+            return position < 0 || position >= this.LicenseServerSearchListBindingSource.Count ? null : this._viewModel.GetEntryServerRegistryInfo(position);
         }
 
         private void SetServerListEntrySelection(int position, bool decPosition)

@@ -155,7 +155,6 @@ namespace LicenseManager.GUI
             // okBtn
             // 
             resources.ApplyResources(this.okBtn, "okBtn");
-            this.okBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.okBtn.Name = "okBtn";
             this.okBtn.Tag = "StartTicketValidation";
             this.okBtn.UseVisualStyleBackColor = true;

@@ -39,6 +39,8 @@ namespace LicenseManager.GUI
         public EnterTicket(ProductName product, ActivationMode mode, License license, TicketStatusHolder ticketStatus, bool fileBasedDirect, bool userWithSpecialRights, string language)
         {
             InitializeComponent();
+            // OK closes the dialog only after okBtn_Click has run, so FormClosing sees its result.
+            okBtn.Click += (sender, e) => DialogResult = DialogResult.OK;
             // Runs after InitializeComponent, so these texts replace the ones applied from the
             // form's resources.
             SetControlTextsFromSharedResourcesForTranslation();
@@ -96,8 +98,8 @@ namespace LicenseManager.GUI
         private string TicketId { get; set; }
 
         /// <summary>
-        /// Read by EnterTicket_FormClosing. okBtn carries DialogResult.OK, so every click tries to
-        /// close the form, and setting this to false keeps the dialog open. That only happens when
+        /// Read by EnterTicket_FormClosing. Each okBtn click ends by setting DialogResult.OK, so it
+        /// tries to close the form, and setting this to false keeps the dialog open. That only happens when
         /// ButtonOkClicked is set or the Cancel button is disabled.
         /// </summary>
         private bool CanClose { get; set; }
