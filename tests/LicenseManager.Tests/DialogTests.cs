@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
 using LicenseManager.GUI;
 using Xunit;
 
@@ -46,6 +48,43 @@ namespace LicenseManager.Tests
             Assert.True(PasswordDialog.IsAdministrationPassword(license, "Secret"));
             Assert.False(PasswordDialog.IsAdministrationPassword(license, "secret"));
             Assert.False(PasswordDialog.IsAdministrationPassword(license, ""));
+        }
+
+        [Fact]
+        public void ChangePasswordDialogStaysOpenUntilTheCurrentPasswordIsRight()
+        {
+            var license = new License { AdministrationPassword = "Secret" };
+            var dialog = new ChangePasswordDialog(license, "ENG", new ProductName("VISUM"));
+            Control Find(string name) => dialog.Controls.Find(name, true)[0];
+            Find("textBoxPwdNew").Text = Find("textBoxPwdRepeat").Text = "New";
+            var seen = new List<string>();
+            int tick = 0;
+            var closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) =>
+            {
+                // The message of a failed check; the dialog behind it is still open.
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != dialog).ToList())
+                {
+                    seen.Add(license.AdministrationPassword + (dialog.Visible ? " open" : " closed"));
+                    box.Close();
+                }
+            };
+            var steps = new Timer { Interval = 500 };
+            steps.Tick += (s, e) =>
+            {
+                Find("textBoxPwdCurrent").Text = ++tick == 1 ? "secret" : "Secret";
+                ((Button)Find("btnOk")).PerformClick();
+            };
+            closer.Start();
+            steps.Start();
+            DialogResult result;
+            try { result = dialog.ShowDialog(); }
+            finally { closer.Dispose(); steps.Dispose(); }
+
+            Assert.Equal(DialogResult.OK, result);
+            Assert.Equal(new[] { "Secret open" }, seen);
+            Assert.Equal(2, tick);
+            Assert.Equal("New", license.AdministrationPassword);
         }
 
         [Theory]
