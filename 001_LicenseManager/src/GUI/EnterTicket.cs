@@ -99,8 +99,8 @@ namespace LicenseManager.GUI
 
         /// <summary>
         /// Read by EnterTicket_FormClosing. Each okBtn click ends by setting DialogResult.OK, so it
-        /// tries to close the form, and setting this to false keeps the dialog open. That only happens when
-        /// ButtonOkClicked is set or the Cancel button is disabled.
+        /// tries to close the form, and setting this to false keeps the dialog open. That only
+        /// happens when ButtonOkClicked is set or the Cancel button is disabled.
         /// </summary>
         private bool CanClose { get; set; }
         private bool ButtonOkClicked { get; set; }
