@@ -122,10 +122,9 @@ namespace LicenseManager.GUIHelper
 					var tcs = new TaskCompletionSource<int>();
 					EventHandler onCompleted = (sender, e) =>
 					{
-						// Completed may fire on a worker thread, so the result is set through the
-						// parent control's thread; this needs a parent window that belongs to a
-						// Control.
-						Control.FromHandle(parentHandle).Invoke(new Action(() => { tcs.SetResult(0); }));
+						// Completed may fire on a worker thread, and maybe more than once; the result
+						// is set right there, as the calling thread is blocked below.
+						tcs.TrySetResult(0);
 					};
 					progressHandle.Completed += onCompleted;
 
@@ -144,6 +143,7 @@ namespace LicenseManager.GUIHelper
 					}
 					else
 					{
+						progressHandle.Completed -= onCompleted;
 						return VisionMessageDialogButton.AutoClosed;
 					}
 				}
@@ -217,12 +217,14 @@ namespace LicenseManager.GUIHelper
 						onCompleted = (sender, e) =>
 						{
 							// Close must run on the UI thread that shows the dialog, so it is
-							// marshalled through the parent control.
-							parentControl.Invoke(new Action(() =>
+							// marshalled through the parent control; without one, the dialog
+							// shows on the calling thread and is closed directly.
+							Action close = () =>
 							{
-								taskDialog?.Close();
 								result = VisionMessageDialogButton.AutoClosed;
-							}));
+								taskDialog?.Close();
+							};
+							if (parentControl != null) parentControl.Invoke(close); else close();
 						};
 						progressHandle.Completed += onCompleted;
 					}

@@ -25,8 +25,10 @@ namespace LicenseManager.SharedDuplicates
             using (Graphics graphics = Graphics.FromImage(resizedIcon))
             {
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                // The bitmap from ToBitmap is not disposed here.
-                graphics.DrawImage(icon.ToBitmap(), new Rectangle(Point.Empty, size));
+                using (Bitmap iconBitmap = icon.ToBitmap())
+                {
+                    graphics.DrawImage(iconBitmap, new Rectangle(Point.Empty, size));
+                }
             }
             return resizedIcon;
         }
@@ -84,12 +86,12 @@ namespace LicenseManager.SharedDuplicates
                 int dy = (size.Height - image.Height);
 
                 // The scale equals target/source on the chosen side: Fill uses the side with the
-                // larger gap so the image covers the target, Fit the smaller gap so it fits
-                // inside. Example: 100x50 into 200x200 gives dx 100, dy 150; Fill scales by 4 to
-                // 400x200, Fit by 2 to 200x100.
+                // larger gap relative to its length so the image covers the target, Fit the
+                // smaller one so it fits inside. Example: 100x50 into 200x200 gives dx 100 (1x the
+                // width), dy 150 (3x the height); Fill scales by 4 to 400x200, Fit by 2 to 200x100.
                 float scale = scaling == Scaling.Fill
-                    ? (dx > dy) ? (float)(dx) / image.Width + 1.0f : (float)(dy) / image.Height + 1.0f
-                    : (dx < dy) ? (float)(dx) / image.Width + 1.0f : (float)(dy) / image.Height + 1.0f;
+                    ? (dx * image.Height > dy * image.Width) ? (float)(dx) / image.Width + 1.0f : (float)(dy) / image.Height + 1.0f
+                    : (dx * image.Height < dy * image.Width) ? (float)(dx) / image.Width + 1.0f : (float)(dy) / image.Height + 1.0f;
                 Size newSize = new Size
                 {
                     Width = (int)(image.Width * scale),

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
@@ -30,9 +31,8 @@ namespace LicenseManager.SharedDuplicates
                 string imagePropPrefix = match.Groups[1].Value;
                 Regex regexImage = new Regex(@"^" + Regex.Escape(imagePropPrefix) + "_[0-9]+$");
                 PropertyInfo[] resProps = resType.GetProperties();
-                // Images come in the order GetProperties returns them, which is not guaranteed to
-                // be numeric or even declared order.
-                foreach (PropertyInfo prop in resProps)
+                // GetProperties guarantees no order, so the sequence is sorted by its number.
+                foreach (PropertyInfo prop in resProps.Where(p => regexImage.IsMatch(p.Name)).OrderBy(p => int.Parse(p.Name.Substring(imagePropPrefix.Length + 1))))
                 {
                     if (regexImage.IsMatch(prop.Name) && typeof(Image).IsAssignableFrom(prop.PropertyType))
                     {
