@@ -372,12 +372,12 @@ namespace LicenseManager
         public Task<Blacklist> ReadBlacklistFromServer(Logger logger)
         {
             logger?.Info("ReadBlacklistFromServer");
-            // A new HttpClient is created for each call and is never disposed.
+            // A new HttpClient is created for each call and disposed when it is done.
             return Task.Run(async () =>
             {
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     var blackListUrl = BlacklistUrl;
-                    var response = await client.GetAsync(blackListUrl);
+                    using var response = await client.GetAsync(blackListUrl);
                     var mytext = await response.Content.ReadAsStringAsync();
 
                     // DtdProcessing.Ignore skips DTD declarations instead of throwing on them.
@@ -385,7 +385,7 @@ namespace LicenseManager
                     {
                         DtdProcessing = DtdProcessing.Ignore
                     };
-                    var textReader = XmlReader.Create(new StringReader(mytext), xmlReaderSettings);
+                    using var textReader = XmlReader.Create(new StringReader(mytext), xmlReaderSettings);
 
                     XmlSerializer serializer = new XmlSerializer(typeof(Blacklist));
                     var blacklist=(Blacklist)serializer.Deserialize(textReader);
@@ -2371,17 +2371,17 @@ namespace LicenseManager
             var addressList = new Dictionary<string, string>();
 
             var sublist = myRegistry.SubKeyCount();
-            for (int i = 0; i < sublist; i += 1)
+            for (int i = 0, gap = 0; i < sublist; i += 1)
             {
                 myRegistry.SubKey =
-                    $"SOFTWARE\\WIBU-SYSTEMS\\CodeMeter\\Server\\CurrentVersion\\ServerSearchList\\Server{i + 1}";
+                    $"SOFTWARE\\WIBU-SYSTEMS\\CodeMeter\\Server\\CurrentVersion\\ServerSearchList\\Server{i + gap + 1}";
                 var curAddress = myRegistry.Read("Address");
                 if (String.IsNullOrEmpty(curAddress))
                 {
+                    // A gap moves the numbering on for every later subkey, so each is read once.
+                    gap++;
                     myRegistry.SubKey =
-                        $"SOFTWARE\\WIBU-SYSTEMS\\CodeMeter\\Server\\CurrentVersion\\ServerSearchList\\Server{i + 2}";
-                    // The same subkey can be added twice when a gap precedes it. Dictionary.Add
-                    // then throws ArgumentException.
+                        $"SOFTWARE\\WIBU-SYSTEMS\\CodeMeter\\Server\\CurrentVersion\\ServerSearchList\\Server{i + gap + 1}";
                     curAddress = myRegistry.Read("Address");
                     if (!String.IsNullOrEmpty(curAddress))
                         addressList.Add(myRegistry.SubKey, curAddress);
@@ -2613,16 +2613,16 @@ namespace LicenseManager
         {
             return Task.Run(async () =>
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var versionInfoUrl = VersionInfoUrl;
-                var response = await client.GetAsync(versionInfoUrl);
+                using var response = await client.GetAsync(versionInfoUrl);
                 var mytext = await response.Content.ReadAsStringAsync();
 
                 XmlReaderSettings xmlReaderSettings = new XmlReaderSettings
                 {
                     DtdProcessing = DtdProcessing.Ignore
                 };
-                var textReader = XmlReader.Create(new StringReader(mytext), xmlReaderSettings);
+                using var textReader = XmlReader.Create(new StringReader(mytext), xmlReaderSettings);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(VersionInfo));
                 var versionInfo = (VersionInfo)serializer.Deserialize(textReader);

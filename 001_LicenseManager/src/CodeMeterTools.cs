@@ -189,9 +189,7 @@ namespace LicenseManager
 
             if (null != box)
             {
-                // The server name is passed here without normalizing, unlike the GetBox call
-                // above.
-                return cmMgr.GetFirmUpdateCounter(licenseServer, box, firmCode);
+                return cmMgr.GetFirmUpdateCounter(NormalizeServer(licenseServer), box, firmCode);
             }
             else
             {

@@ -272,10 +272,8 @@ namespace LicenseManager
         {
             // Each module prints on its own line, indented under the product.
             var modulesAsString = string.Join("\r\n  \t", Modules);
-            // Some line breaks here are escaped, so they print as literal "\r\n" text rather than
-            // as real breaks.
             return
-                $"{Server} ({Box.SerialNumber}): Product '{Product.ProductName}' (LiNo {Product.LiNo}, PLiNo {Product.PackageLiNo}, {Product.Code} V{Product.ProductVariant} {Product.LicenseKind})\\r\\n  FM={Product.FeatureMap} Ref={Product.ProductItemRef} Inst={Product.NumberOfInstances} FUC={Box.FirmUpdateCounter}\r\n\\r\\n  LG={Product.VISUM_LicenseGroups} Ped={Product.VISSIM_Pedestrians}\\r\\n\\t{modulesAsString}";
+                $"{Server} ({Box.SerialNumber}): Product '{Product.ProductName}' (LiNo {Product.LiNo}, PLiNo {Product.PackageLiNo}, {Product.Code} V{Product.ProductVariant} {Product.LicenseKind})\r\n  FM={Product.FeatureMap} Ref={Product.ProductItemRef} Inst={Product.NumberOfInstances} FUC={Box.FirmUpdateCounter}\r\n  LG={Product.VISUM_LicenseGroups} Ped={Product.VISSIM_Pedestrians}\r\n  \t{modulesAsString}";
         }
 
         /// <summary>

@@ -526,7 +526,7 @@ namespace LicenseManager
             { "ENG", "en-US" },
             { "ESP", "es-ES" },
             { "FRA", "fr-FR" },
-            { "GRE", "hr-HR" },
+            { "GRE", "el-GR" },
             { "HRV", "hr-HR" },
             { "HUN", "hu-HU" },
             { "ITA", "it-IT" },

@@ -52,9 +52,7 @@ namespace LicenseManager
                     DateTime time = DateTime.Now;
                     // The container goes into the name through its ToString output.
                     string fileName = string.Format(FILE_NAME_FORMAT, time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, cmContainer, fileExtension);
-                    // The bytes are decoded as UTF-8 and written back as text. Content that is not
-                    // valid UTF-8 is changed by this round trip.
-                    File.WriteAllText(path + "\\" + fileName, Encoding.UTF8.GetString(fileContext));
+                    File.WriteAllBytes(path + "\\" + fileName, fileContext);
                 }
                 catch (Exception) { } // Otherwise do nothing!
             }

@@ -197,6 +197,8 @@ namespace LicenseManager
                 return errorResult;
             }
 
+            _cmApi.CmRelease(hcmseClient);
+
             // The receipt comes from the firm item handle of the client container, not from the
             // container handle. This call throws if the firm item does not exist yet.
             var hcmseFirmItem = GetHandleFirmItem(borrowClientContainer);
@@ -209,6 +211,7 @@ namespace LicenseManager
             }
 
             _logging.WriteFile("WibuCmRaR", receipt, borrowClientContainer);
+            _cmApi.CmRelease(hcmseFirmItem);
             hcmseServerLicense = GetHandleLicense(serverLicense);
 
             log.Info("Call DoConfirmTransfer");
@@ -217,6 +220,8 @@ namespace LicenseManager
                 _cmApi.CmRelease(hcmseServerLicense);
                 return errorResult;
             }
+
+            _cmApi.CmRelease(hcmseServerLicense);
 
             // Once the transfer is confirmed, borrowed licenses in the client container that are
             // expired or already returned are removed.
@@ -274,6 +279,7 @@ namespace LicenseManager
                     // return does not leave stale entries behind.
                     hcmseClientLicense = GetHandleLicense(clientLicense);
                     _cmApi.CmLtCleanup(hcmseClientLicense, CmLtCleanupOption.LT_CLEANUP_OPTION_EXPIRED);
+                    _cmApi.CmRelease(hcmseClientLicense);
                     CleanupUpOldLicensesAndContainer(clientLicense, log);
                     return errorCode;
                 }
@@ -294,6 +300,7 @@ namespace LicenseManager
                 {
                     hcmseClientLicense = GetHandleLicense(clientLicense);
                     _cmApi.CmLtCleanup(hcmseClientLicense, CmLtCleanupOption.LT_CLEANUP_OPTION_EXPIRED);
+                    _cmApi.CmRelease(hcmseClientLicense);
                     CleanupUpOldLicensesAndContainer(clientLicense, log);
                     return errorCode;
                 }
@@ -307,6 +314,7 @@ namespace LicenseManager
                 {
                     hcmseClientLicense = GetHandleLicense(clientLicense);
                     _cmApi.CmLtCleanup(hcmseClientLicense, CmLtCleanupOption.LT_CLEANUP_OPTION_EXPIRED);
+                    _cmApi.CmRelease(hcmseClientLicense);
                     CleanupUpOldLicensesAndContainer(clientLicense, log);
                     return errorCode;
                 }
@@ -320,6 +328,7 @@ namespace LicenseManager
                 {
                     hcmseClientLicense = GetHandleLicense(clientLicense);
                     _cmApi.CmLtCleanup(hcmseClientLicense, CmLtCleanupOption.LT_CLEANUP_OPTION_EXPIRED);
+                    _cmApi.CmRelease(hcmseClientLicense);
                     return errorCode;
                 }
 
@@ -343,6 +352,7 @@ namespace LicenseManager
             {
                 var hcmseClientLicense = GetHandleLicense(clientLicense);
                 _cmApi.CmLtCleanup(hcmseClientLicense, CmLtCleanupOption.LT_CLEANUP_OPTION_EXPIRED);
+                _cmApi.CmRelease(hcmseClientLicense);
             }
             if (DoGetContainerName(clientLicense.CmContainer, log, out var name, out errorCode) && name.Contains("Unavailable"))
             {
@@ -366,14 +376,15 @@ namespace LicenseManager
                 {
                     Status = CmBoxStatus.Flags.CM_BOX_STATUS_HAS_ERROR
                 };
+                return;
             }
 
             var cmStatus = _cmApi.CmGetInfo(hcmseContainer, CmGetInfoOption.CM_GET_INFO_OPTION_BOXSTATUS);
             if (cmStatus != null)
             {
                 cmContainer.Status = (CmBoxStatus)cmStatus;
-                _cmApi.CmRelease(hcmseContainer);
             }
+            _cmApi.CmRelease(hcmseContainer);
         }
 
         public CmContainer[] ListAllLocalCmContainersWithoutStatus()
@@ -452,8 +463,8 @@ namespace LicenseManager
                         if (cmStatus != null)
                         {
                             cmContainer.Status = (CmBoxStatus)cmStatus;
-                            _cmApi.CmRelease(hcmseContainer);
                         }
+                        _cmApi.CmRelease(hcmseContainer);
                         containers.Add(cmContainer);
                     }
                 }
@@ -1220,6 +1231,7 @@ namespace LicenseManager
                 log?.Info("  Error: CmLtCleanup -> ErrorCode: " + errorResult);
             }
             
+            _cmApi.CmRelease(hcmseContainer);
             return result;
         }
 
@@ -1337,10 +1349,11 @@ namespace LicenseManager
         public CmLicense[] ListLicensesSingleServer(CmServer server, bool includeUserInformation, CmContainer cmContainer)
         {
             var licenses = new List<CmLicense>();
+            HCMSysEntry hcmseSystem = null;
 
             try
             {
-                var hcmseSystem = GetHandleSubsystem(server);
+                hcmseSystem = GetHandleSubsystem(server);
                 // Boxinfos provides all firmitems and all firmitems provide all licenses
                 var boxInfos = _cmApi.CmGetBoxes(hcmseSystem, 0);
                 foreach (var boxInfo in boxInfos)
@@ -1355,12 +1368,17 @@ namespace LicenseManager
                 {
                     GetCurrentUsageInformation(licenses, hcmseSystem);
                 }
-
-                _cmApi.CmRelease(hcmseSystem);
             }
             catch (Exception)
             {
                 // Keine Licensemanager gefunden (Normal an dieser Stelle)
+            }
+            finally
+            {
+                if (hcmseSystem != null)
+                {
+                    _cmApi.CmRelease(hcmseSystem);
+                }
             }
             return licenses.ToArray();
         }
@@ -1521,22 +1539,22 @@ namespace LicenseManager
         }
 
         /// <summary>
-        /// Counts only the history entries whose status is RETURNED.
+        /// Counts the history entries whose status is BorrowOut, the licences lent out now.
         /// </summary>
         private uint GetAmountOfBorrowedLicenses(HCMSysEntry hcmseLicense)
         {
             var history = (CmLtHistory[])_cmApi.CmGetInfo(hcmseLicense, CmGetInfoOption.CM_GET_INFO_OPTION_TRANSFER_HISTORY);
-            var returnedLicenses = 0u;
+            var borrowedLicenses = 0u;
 
             foreach (var historyEntity in history)
             {
-                if (historyEntity.Status == CmLtHistory.HistoryStatus.CM_LT_HISTORY_STATUS_RETURNED)
+                if (historyEntity.Status == CmLtHistory.HistoryStatus.BorrowOut)
                 {
-                    returnedLicenses++;
+                    borrowedLicenses++;
                 }
             }
 
-            return returnedLicenses;
+            return borrowedLicenses;
         }
     }
 }

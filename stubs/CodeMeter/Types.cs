@@ -91,7 +91,7 @@ namespace CodeMeter
         public eTransferType TransferType;
         public uint TransferDepth, MaxBorrowPeriod;
     }
-    public class CmLtHistory { public enum HistoryStatus { BorrowOut = 1, CM_LT_HISTORY_STATUS_RETURNED = 2 } public HistoryStatus Status; public byte[] TransferId; }
+    public class CmLtHistory { public enum HistoryStatus { BorrowOut = 1 } public HistoryStatus Status; public byte[] TransferId; }
 
     public static class CmLicenseBorrowType { public const int StandardLicense = 0; }
 

@@ -18,6 +18,7 @@ namespace LicenseManager.GUI
     {
         private ICodeMeterEnvDlgViewModel _viewModel;
         private ContextMenuStrip contextMenuStrip;
+        private Font _lockedContainerFont;
         private IContainer components;
         private Label sepStartSettings;
         private TableLayoutPanel tableLayoutPanelCerticateHeading;
@@ -686,7 +687,7 @@ namespace LicenseManager.GUI
 
         private void toolStripButtonAddServer_Click(object sender, EventArgs e)
         {
-            CodeMeterServerEditInsertForm addWindow = new CodeMeterServerEditInsertForm(this.Logger);
+            using CodeMeterServerEditInsertForm addWindow = new CodeMeterServerEditInsertForm(this.Logger);
             if (addWindow.ShowDialog() != DialogResult.OK)
             {
                 return;
@@ -750,8 +751,9 @@ namespace LicenseManager.GUI
             {
                 await this._viewModel.RefreshServerSearchList(default);
             }
-            catch
+            catch (Exception ex)
             {
+                this.Logger.Info("RefreshServerSearchList failed: " + ex.Message);
             }
 
             this.UpdateSearchListInProgress = false;
@@ -796,7 +798,7 @@ namespace LicenseManager.GUI
                 return;
             }
 
-            CodeMeterServerEditInsertForm editWindow = new CodeMeterServerEditInsertForm(entry.Name, this.Logger);
+            using CodeMeterServerEditInsertForm editWindow = new CodeMeterServerEditInsertForm(entry.Name, this.Logger);
             if (editWindow.ShowDialog() != DialogResult.OK)
             {
                 return;
@@ -862,7 +864,7 @@ namespace LicenseManager.GUI
             // paint it in red if container is locked
             if (_viewModel.IsContainerFromRowLocked(e.RowIndex))
             {
-                e.CellStyle.Font = new Font(e.CellStyle.Font, FontStyle.Italic);
+                e.CellStyle.Font = _lockedContainerFont ??= new Font(e.CellStyle.Font, FontStyle.Italic);
                 e.CellStyle.ForeColor = Color.Red;
             }
         }
@@ -996,6 +998,7 @@ namespace LicenseManager.GUI
                 cmCloudContainer = containerInfo.IsCloudContainer;
             }
 
+            this.contextMenuStrip?.Dispose();
             this.contextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
 
             if (isSoftContainer)
@@ -1041,6 +1044,7 @@ namespace LicenseManager.GUI
 
             if (this.dgvServerSearchlistRegistry.SelectedRows.Count == 1)
             {
+                this.contextMenuStrip?.Dispose();
                 this.contextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
 
                 int position;

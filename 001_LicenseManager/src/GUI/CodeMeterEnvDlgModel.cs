@@ -455,6 +455,7 @@ namespace LicenseManager.GUI
         public bool InsertServerRegistryInfo(int position, string adress, out ServerSearchListInfo.Status status)
         {
             status = ServerSearchListInfo.Status.Ok;            
+            adress = adress.Trim();
             ServerSearchListInfo newentry = new ServerSearchListInfo(ScaleDPI, adress, false, true);
             
             // if it is the broadcast entry, set the bool flag and exit
@@ -471,7 +472,6 @@ namespace LicenseManager.GUI
             }
 
             // find out if the adress contains with any white space
-            adress = adress.Trim();
             // Trimming first lets leading and trailing blanks pass, while blanks inside the name
             // reject it.
             if (adress.Any((x => Char.IsWhiteSpace(x))))

@@ -143,7 +143,7 @@ namespace LicenseManager.GUI
 
 		private void buttonSelectReceiptFile_Click(object sender, EventArgs e)
 		{
-            var supportDialog = new OpenFileDialog
+            using var supportDialog = new OpenFileDialog
             {
                 Title = SharedResources.Properties.Resources.TicketsDialog_SelectLicenseActivationFile,
                 Filter = SharedResources.Properties.Resources.TicketsDialog_SelectLicenseActivationFile_Filter,

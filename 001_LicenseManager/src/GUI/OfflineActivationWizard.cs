@@ -253,8 +253,8 @@ namespace LicenseManager.GUI
         if (ValidateFile(Owner, _para.UpdateFileName, _para.Logger))
         {
           TableLayoutPanelCellPosition p =
-            tableLayoutPanel_UpdateFile.GetCellPosition(labelActivationFile);
-          float length = tableLayoutPanel_UpdateFile.GetColumnWidths()[p.Column];
+            tableLayoutPanelActivation.GetCellPosition(labelActivationFile);
+          float length = tableLayoutPanelActivation.GetColumnWidths()[p.Column];
 
           LicenseUpdateFile = _para.UpdateFileName;
           VisibleLicenseUpdateFile = ShortenPath(LicenseUpdateFile, (int) length, labelActivationFile.Font);

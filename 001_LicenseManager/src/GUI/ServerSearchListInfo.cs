@@ -115,7 +115,7 @@ namespace LicenseManager.GUI
                     return RegistryEntry ? SharedDuplicates.ImageUtils.InterpolateImage(SharedDuplicates.ResourceUtils.FindImages<SharedResources.Properties.Resources>("tick_20"), size) : SharedDuplicates.ImageUtils.InterpolateImage(SharedDuplicates.ResourceUtils.FindImages<SharedResources.Properties.Resources>("broadcast_20"), size);
                 // Every other row, including a broadcast entry that was not found, shows the
                 // cross.
-                return SharedResources.Properties.Resources.cross_20;
+                return SharedDuplicates.ImageUtils.InterpolateImage(SharedDuplicates.ResourceUtils.FindImages<SharedResources.Properties.Resources>("cross_20"), size);
             }
         }
 

@@ -19,6 +19,7 @@ namespace LicenseManager.SharedDuplicates
         private bool mAnimate = true;
         private int mAnimationSteps = 32;
         private int mAnimationIdx = 0;
+        private float mElapsedCarryMs;
         /// <summary>
         /// Must stay equal to 360 / mAnimationSteps; the AnimationSteps setter keeps the two in
         /// line.
@@ -137,8 +138,8 @@ namespace LicenseManager.SharedDuplicates
             // Created lazily from the first paint Graphics, so DPI is read once for the life of
             // the control.
             mScaleDPI = mScaleDPI ?? new ScaleDPI(e.Graphics);
-            float diameterMax = e.Graphics.ClipBounds.Width - Padding.Horizontal;
-            float heightMax = e.Graphics.ClipBounds.Height - Padding.Vertical;
+            float diameterMax = ClientRectangle.Width - Padding.Horizontal;
+            float heightMax = ClientRectangle.Height - Padding.Vertical;
             if (MaxWidth > 0)
             {
                 diameterMax = Math.Min(mScaleDPI.ScaleX(MaxWidth), diameterMax);
@@ -150,7 +151,7 @@ namespace LicenseManager.SharedDuplicates
             float penWidth = mScaleDPI.ScaleX(ArcWidth);
             RectangleF ellipseRect = new RectangleF
             {
-                Location = new PointF(e.Graphics.ClipBounds.Location.X + e.Graphics.ClipBounds.Width * 0.5f - diameter * 0.5f + penWidth * 0.5f, e.Graphics.ClipBounds.Location.Y + e.Graphics.ClipBounds.Height * 0.5f - diameter * 0.5f + penWidth * 0.5f),
+                Location = new PointF(ClientRectangle.Location.X + ClientRectangle.Width * 0.5f - diameter * 0.5f + penWidth * 0.5f, ClientRectangle.Location.Y + ClientRectangle.Height * 0.5f - diameter * 0.5f + penWidth * 0.5f),
                 Size = new SizeF(diameter - penWidth - 1, diameter - penWidth - 1)
             };
             // A small control or a large pen leaves no room for the ellipse, and drawing is
@@ -159,10 +160,10 @@ namespace LicenseManager.SharedDuplicates
             {
                 return; // early exit, nothing to draw
             }
-            Pen pen = new Pen(Color.FromArgb(162, 196, 228), penWidth);
+            using Pen pen = new Pen(Color.FromArgb(162, 196, 228), penWidth);
             e.Graphics.DrawEllipse(pen, ellipseRect);
             float startAngle = mDegreePerStep * mAnimationIdx;
-            Pen activePen = new Pen(Color.FromArgb(55, 127, 196), penWidth);
+            using Pen activePen = new Pen(Color.FromArgb(55, 127, 196), penWidth);
             e.Graphics.DrawArc(activePen, ellipseRect, startAngle, ArcLength);
         }
 
@@ -196,7 +197,7 @@ namespace LicenseManager.SharedDuplicates
 
         private void Timer_Tick(object sender, EventArgs e)
         {
-            float elapsed = mStopWatch.ElapsedMilliseconds;
+            float elapsed = mStopWatch.ElapsedMilliseconds + mElapsedCarryMs;
             float stepDuration = GetStepDurationMs();
             bool invalidate = false;
             // Several steps are caught up when ticks arrive late, so the spin speed follows real
@@ -210,9 +211,9 @@ namespace LicenseManager.SharedDuplicates
             }
             if (invalidate)
             {
-                // Restart drops the leftover remainder in elapsed, so a partial step is lost on
-                // each advance.
+                // The leftover part of a step is carried over to the next tick.
                 mStopWatch.Restart();
+                mElapsedCarryMs = elapsed;
                 Invalidate();
             }
         }
