@@ -64,8 +64,7 @@ namespace LicenseManager
                 var blacklistTask = cmm.ReadBlacklistFromServer(logger);
 
                 // get external name
-                var productName = new ProductName(options.Product);
-                string product  = productName.ExternName;
+                string product = new ProductName(options.Product).ExternName;
 
                 string prodVers = string.Format("{0} {1}", product, options.MainVers);
                 // The data path ends in the external product name plus the main version. For
@@ -98,8 +97,7 @@ namespace LicenseManager
                     var blacklistTask = cmm.ReadBlacklistFromServer(logger);
 
                     // get external name
-                    var productName     = new ProductName(dialogProduct);
-                    string product      = productName.ExternName;
+                    string product      = new ProductName(dialogProduct).ExternName;
 
                     string prodVers         = string.Format("{0} {1}", product, options.MainVers);
                     string licensePath      = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DRAVOLIA Vision", prodVers);
@@ -126,8 +124,7 @@ namespace LicenseManager
 
                 // The dialog only runs if CheckCfg returns true. Otherwise Main returns and the
                 // process ends without showing a window.
-                bool ret = dialog.CheckCfg();
-                if (ret) {
+                if (dialog.CheckCfg()) {
                     dialog.SetFirstLanguage();
                     Application.Run(dialog);
                 }
