@@ -24,20 +24,20 @@ namespace LicenseManager.GUI
 	/// </summary>
 	public class FrmLicenseDialog : Form
 	{
-		public static void OpenOnlineHelp(string lan, string product)
+		public static void OpenOnlineHelp(string language, string product)
 		{
 			string help = "https://www.vendor.example/vision-help/LicenseMgt_ENG/Content/0_TitelCopyright/Index.htm";
 
 			// An empty or unknown language code keeps the English page.
-			if (!string.IsNullOrEmpty(lan))
+			if (!string.IsNullOrEmpty(language))
 			{
-				if (lan == "DEU")
+				if (language == "DEU")
 					help = "https://www.vendor.example/vision-help/LicenseMgt_DEU/Content/0_TitelCopyright/Index.htm";
-				if (lan == "FRA")
+				if (language == "FRA")
 					help = "https://www.vendor.example/vision-help/LicenseMgt_FRA/Content/0_TitelCopyright/Index.htm";
-				if (lan == "RUS")
+				if (language == "RUS")
 					help = "https://www.vendor.example/vision-help/LicenseMgt_RUS/Content/0_TitelCopyright/Index.htm";
-				if (lan == "CHI")
+				if (language == "CHI")
 					help = "https://www.vendor.example/vision-help/LicenseMgt_ZHO/Content/0_TitelCopyright/Index.htm";
 			}
 
