@@ -431,8 +431,8 @@ namespace LicenseManager.GUI
 			btnOkLicenseDialog.Select();
 
 			//cleanup
-			var tm = new WibuLicenseManager(6000459);
-			tm.DoCleanupUnusedBorrowContainersAndLicenses(Logger);
+			var wibuMgr = new WibuLicenseManager(6000459);
+			wibuMgr.DoCleanupUnusedBorrowContainersAndLicenses(Logger);
 
 			// A caller may start the blacklist read early and pass the task in. Otherwise the read
 			// starts here.
@@ -1117,10 +1117,10 @@ namespace LicenseManager.GUI
 				if (!curLicense.LicenseIsUnprepared)
 				{
 					askBeforeReturn = false;
-					var messageLine = MessageBox.Show(Owner,
+					var answer = MessageBox.Show(Owner,
 						Resources.LicenseDialog_AskReturnWithDataLoss,
 						Resources.MsgBoxCaption_Std, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-					if (messageLine != DialogResult.Yes)
+					if (answer != DialogResult.Yes)
 						return false;
 				}
 			}
@@ -1366,8 +1366,8 @@ namespace LicenseManager.GUI
 					{
 						// True means the return may go ahead. It then continues in
 						// HandleTransactionWithLicense.
-						var notWinOs = HandlePrepareLicenseReturn();
-						if (!notWinOs)
+						var mayReturn = HandlePrepareLicenseReturn();
+						if (!mayReturn)
 						{
 							reReadLicensesDone = false;
 							return false;
@@ -1394,9 +1394,9 @@ namespace LicenseManager.GUI
 			// license".
 			if (dgvFoundLicenses.SelectedRows.Count == 1)
 			{
-				var lirowIdx = dgvFoundLicenses.Rows.GetFirstRow(DataGridViewElementStates.Selected);
-				if (lirowIdx >= 0)
-					return _licenseBinding.GetLicense(lirowIdx);
+				var rowIdx = dgvFoundLicenses.Rows.GetFirstRow(DataGridViewElementStates.Selected);
+				if (rowIdx >= 0)
+					return _licenseBinding.GetLicense(rowIdx);
 			}
 			return null;
 		}
@@ -1483,9 +1483,9 @@ namespace LicenseManager.GUI
 				if (passwordDialog.ShowDialog(this) != DialogResult.OK)
 					return false;
 			}
-			var mgr = new AdminLicensesDialog(curLicense, Language, BaseProduct, Logger);
+			var adminLicensesDialog = new AdminLicensesDialog(curLicense, Language, BaseProduct, Logger);
 
-			if (mgr.ShowDialog(this) == DialogResult.OK)
+			if (adminLicensesDialog.ShowDialog(this) == DialogResult.OK)
 				return true;
 			return false;
 		}
@@ -1886,15 +1886,15 @@ namespace LicenseManager.GUI
 			{
 				var license = _licenseBinding.GetLicense(e.RowIndex);
 				var licenseType = license.LicenseType;
-				var isBorrowed = false;
+				var borrowServerOnly = false;
 				if (licenseType == 1)
 				{
 					// A network license that may act only as a borrow server cannot be made
 					// usable. The ticked box is reset.
-					isBorrowed = CMMgr.ActAsBorrowServerOnly(license, false);
+					borrowServerOnly = CMMgr.ActAsBorrowServerOnly(license, false);
 				}
-				var isLocalUnprepLicense = licenseType == 1 & isBorrowed;
-				if (isLocalUnprepLicense)
+				var isBorrowServerOnlyNetworkLicense = licenseType == 1 & borrowServerOnly;
+				if (isBorrowServerOnlyNetworkLicense)
 				{
 					Misc.ShowMessageBoxWithOwner(this, Resources.LicenseDialog_NotAsNetworkLicenseUsable, Resources.MsgBoxCaption_Std, MessageBoxIcon.Warning, Logger);
 					((DataGridView)sender)[e.ColumnIndex, e.RowIndex].Value = false;
@@ -2017,9 +2017,9 @@ namespace LicenseManager.GUI
 						if (!ret.ContainsKey(license))
 						{
 							int freeLicenses = -1;
-							uint borrorwedLicenses = 0;
-							bool status = QuickValidateLicenseAndGetStatistics(license, ref freeLicenses, ref borrorwedLicenses);
-							var stat = (status, freeLicenses,borrorwedLicenses);
+							uint borrowedLicenses = 0;
+							bool status = QuickValidateLicenseAndGetStatistics(license, ref freeLicenses, ref borrowedLicenses);
+							var stat = (status, freeLicenses,borrowedLicenses);
 							ret.Add(license, stat);
 						}
 						else
@@ -2466,12 +2466,12 @@ namespace LicenseManager.GUI
 		private void buttonCheckForLicenseUpdate_Click(object sender, EventArgs e)
         {
             // 1) check if the selected license is allowed to be updated. That is for LicenseType 2 or BoxMask 140
-            var selectenProductIndexList = _licenseBinding.GetSelectedProductIndexes(1);
+            var selectedProductIndexList = _licenseBinding.GetSelectedProductIndexes(1);
             // Only the first selected product is checked. LicenseType 2 is always refused, and
             // BoxMask 140 is refused unless the user has special rights.
-            if (selectenProductIndexList.Count > 0)
+            if (selectedProductIndexList.Count > 0)
             {
-                var licenseToCheck = _licenseBinding.GetLicense(selectenProductIndexList[0]);
+                var licenseToCheck = _licenseBinding.GetLicense(selectedProductIndexList[0]);
                 var licenseType = licenseToCheck.LicenseType;
                 var messageText = Resources.LicenseDialog_LicenseUpdateDenied;
                 if (licenseType == 2)
@@ -2493,12 +2493,12 @@ namespace LicenseManager.GUI
             bool reReadLicensesDone;
 			// Refresh and reselection follow only when a product was selected. Without one, the
 			// no-selection transaction has already done everything.
-			if (HandleLicenseCentralTransaction(sender, out reReadLicensesDone) && selectenProductIndexList.Count > 0)
+			if (HandleLicenseCentralTransaction(sender, out reReadLicensesDone) && selectedProductIndexList.Count > 0)
 			{
-                var activatedLicense = _licenseBinding.GetLicense(selectenProductIndexList[0]);
+                var activatedLicense = _licenseBinding.GetLicense(selectedProductIndexList[0]);
                 if (!reReadLicensesDone) // [OpenVISION-34355] re-read the license, if not done in this step ...
 				    RefreshFoundLicenses();
-                if (selectenProductIndexList.Count > 0) SelectProductOnly(selectenProductIndexList[0]);
+                if (selectedProductIndexList.Count > 0) SelectProductOnly(selectedProductIndexList[0]);
             }
         }
 
