@@ -270,8 +270,7 @@ namespace LicenseManager.GUI
 					lblLicenseCache.Text = Resources.NoLicenseCacheFileForAllUsersNoMenuCall;
 				else if (!CalledFromMenu)
 				{
-					var cacheLicenseString = string.Format(Resources.LicenseCacheFileForAllUsersNoMenuCall, BaseProduct.ExternName);
-					lblLicenseCache.Text = cacheLicenseString;
+					lblLicenseCache.Text = string.Format(Resources.LicenseCacheFileForAllUsersNoMenuCall, BaseProduct.ExternName);
 				}
 			}
 			btnBorrowLicense.Visible = false;
@@ -413,8 +412,7 @@ namespace LicenseManager.GUI
 			headingBase = headingBase.Trim();
 			if (LicenseDataPathIsCommonAppData(_appDataPath) && !Misc.UserIsAnAdmin())
 			{
-				var loMessage = Resources.LicenseCacheWarning;
-				headingBase = headingBase + " [" + loMessage + "]";
+				headingBase = headingBase + " [" + Resources.LicenseCacheWarning + "]";
 			}
 			Text = headingBase;
 		}
@@ -1045,8 +1043,7 @@ namespace LicenseManager.GUI
 		private bool StartActivationProgressDialog(ActivationMode mode, License curLicense, TicketStatusHolder ticketStatus, bool fileBasedDirect)
 		{
 			// start the activation dialog
-			var tempMode = mode;
-			var enterTicket = new EnterTicket(BaseProduct, tempMode, curLicense, ticketStatus, fileBasedDirect, _userWithSpecialRights, Language);
+			var enterTicket = new EnterTicket(BaseProduct, mode, curLicense, ticketStatus, fileBasedDirect, _userWithSpecialRights, Language);
 			// A dialog closed without OK still counts as success if its action went through.
 			return enterTicket.ShowDialog() == DialogResult.OK || enterTicket.ActionSucceeded;
 		}
@@ -1519,8 +1516,7 @@ namespace LicenseManager.GUI
 				}
 			}
 			// Ergebnis wird für das gesamte Dialog genommen
-			var result = errorResult == 0;
-			return result;
+			return errorResult == 0;
 		}
 
 		private string CalculateLifTemplateName(License license, string actId)
@@ -2317,8 +2313,7 @@ namespace LicenseManager.GUI
 		private void dgvFoundLicenses_ColumnHeaderMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
 		{
 			var col = dgvFoundLicenses.Columns[e.ColumnIndex];
-			var width = col.GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCellsExceptHeader, false);
-			col.Width = width;
+			col.Width = col.GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCellsExceptHeader, false);
 		}
 
 		private void SelectProductOnly(int prodRowIdx, bool selected = true)
