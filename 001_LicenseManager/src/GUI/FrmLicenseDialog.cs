@@ -429,7 +429,7 @@ namespace LicenseManager.GUI
 			btnOkLicenseDialog.Select();
 
 			//cleanup
-			var wibuMgr = new WibuLicenseManager(6000459);
+			var wibuMgr = new WibuLicenseManager(Definitions.FIRM_CODE);
 			wibuMgr.DoCleanupUnusedBorrowContainersAndLicenses(Logger);
 
 			// A caller may start the blacklist read early and pass the task in. Otherwise the read
@@ -668,10 +668,10 @@ namespace LicenseManager.GUI
 			{
 				if (!localCmMgr.CheckVersion(serverCmVersionPair.Value))
 				{
-					// The version text is only for the message: 6u and 80u format as "6.80".
+					// The version text is only for the message: the minimum version formats as "6.80".
 					// CheckVersion does the actual test.
 					var messageText = string.Format(Resources.MsgBoxTextServerVersionTooOld, serverCmVersionPair.Key,
-						string.Format("{0}.{1}", 6u, 80u));
+						string.Format("{0}.{1}", Definitions.CMRuntimeMinMajorVersion, Definitions.CMRuntimeMinMinorVersion));
 					Misc.ShowMessageBoxWithOwner(Owner, messageText, Resources.MsgBoxCaption_Std, MessageBoxIcon.Error, Logger);
 					return false;
 				}
@@ -1524,19 +1524,19 @@ namespace LicenseManager.GUI
 			var prod = "BL-Suite";
 			switch (license.ProductCode)
 			{
-				case 10000:
+				case Definitions.VisumProductCode:
 					prod = "BL-Visum";
 					break;
-				case 20000:
+				case Definitions.VissimProductCode:
 					prod = "BL-Vissim";
 					break;
-				case 30000:
+				case Definitions.ViswalkProductCode:
 					prod = "BL-Viswalk";
 					break;
-				case 40000:
+				case Definitions.VistroProductCode:
 					prod = "BL-Vistro";
 					break;
-				case 70000:
+				case Definitions.SuiteProductCode:
 					prod = "BL-Suite";
 					break;
 			}
@@ -1637,7 +1637,7 @@ namespace LicenseManager.GUI
 								var type = Resources.DongleTypeSoft;
 								// Mask 130 is labelled as the soft container type in the message.
 								// Every other non-zero mask is labelled USB.
-								if (borrowCmContainer.Mask != 130)
+								if (borrowCmContainer.Mask != Definitions.CmBoxMaskUFC)
 									type = Resources.DongleTypeUSB;
 
 								var txtMsg = string.Format(Resources.MsgBoxText_LicenseExists, type, borrowCmContainer);
@@ -1668,7 +1668,7 @@ namespace LicenseManager.GUI
 					// An automatically created container is registered from the template built
 					// with act id "2003".
 					if (createAutomatically)
-						borrowCmContainer = wibuMgr.RegisterCmContainer(CalculateLifTemplateName(curLicense, "2003"), false);
+						borrowCmContainer = wibuMgr.RegisterCmContainer(CalculateLifTemplateName(curLicense, Definitions.CMActIdBorrowClient), false);
 
 					// The borrow duration is read before the options dialog is disposed, because
 					// the dialog holds the user's choice.
@@ -1693,7 +1693,7 @@ namespace LicenseManager.GUI
 							wibuMgr.DeleteContainer(borrowCmContainer, log);
 							// We need to recreate the container (like we are trying to do the same for USB) because the container 
 							// creation could stored some information in the container which are not cleared even if using the useExisting flag.
-							borrowCmContainer = wibuMgr.RegisterCmContainer(CalculateLifTemplateName(curLicense, "2001"), false);
+							borrowCmContainer = wibuMgr.RegisterCmContainer(CalculateLifTemplateName(curLicense, Definitions.CMActIdBorrowClient_Legacy), false);
 							result = wibuMgr.BorrowLicense(borrowCmContainer, cmLicense, borrowSeconds, log);
 							if (result != 0)
 							{
