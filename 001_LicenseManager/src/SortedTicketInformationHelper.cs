@@ -345,9 +345,9 @@ namespace LicenseManager
                         }
                         else
                         {
-                            licensesWithIds.TryGetValue(lic.itemid, out var path);
-                            path++;
-                            licensesWithIds[lic.itemid] = path;
+                            licensesWithIds.TryGetValue(lic.itemid, out var count);
+                            count++;
+                            licensesWithIds[lic.itemid] = count;
                         }
 
                         nDGRLicense++;
@@ -364,9 +364,9 @@ namespace LicenseManager
                         }
                         else
                         {
-                            licensesWithIds.TryGetValue(lic.itemid, out int path);
-                            path++;
-                            licensesWithIds[lic.itemid] = path;
+                            licensesWithIds.TryGetValue(lic.itemid, out int count);
+                            count++;
+                            licensesWithIds[lic.itemid] = count;
                         }
 
                         nBaseLicense++;
@@ -402,9 +402,9 @@ namespace LicenseManager
                 }
                 else
                 {
-                    licensesWithIds.TryGetValue(lic.itemid, out int path);
-                    path++;
-                    licensesWithIds[lic.itemid] = path;
+                    licensesWithIds.TryGetValue(lic.itemid, out int count);
+                    count++;
+                    licensesWithIds[lic.itemid] = count;
                 }
             }
 
@@ -464,9 +464,9 @@ namespace LicenseManager
                         }
                         else
                         {
-                            licensesWithIds.TryGetValue(lic.itemid, out int path);
-                            path++;
-                            licensesWithIds[lic.itemid] = path;
+                            licensesWithIds.TryGetValue(lic.itemid, out int count);
+                            count++;
+                            licensesWithIds[lic.itemid] = count;
                         }
                     }
                 }
@@ -512,9 +512,9 @@ namespace LicenseManager
                     }
                     else
                     {
-                        licensesWithIds.TryGetValue(lic.itemid, out int path);
-                        path++;
-                        licensesWithIds[lic.itemid] = path;
+                        licensesWithIds.TryGetValue(lic.itemid, out int count);
+                        count++;
+                        licensesWithIds[lic.itemid] = count;
                     }
                 }
             }
@@ -555,20 +555,20 @@ namespace LicenseManager
         public List<CmSerialHelper> GetAllSerials()
         {
             var allTickets = GetAllTickets(true);
-            var normalBinding = new List<CmSerialHelper>();
+            var serials = new List<CmSerialHelper>();
             foreach (var ticket in allTickets)
             {
                 foreach (var lic in ticket.result.tickets[0].licenses)
                 {
                     if (!string.IsNullOrEmpty(lic.cmcontainer))
                     {
-                        normalBinding.Add(
+                        serials.Add(
                             new CmSerialHelper(lic.cmcontainer));
                     }
                 }
             }
 
-            return normalBinding;
+            return serials;
         }
 
         public List<JsonTicketInformation> GetAllActivatedTickets(string serial)
