@@ -86,7 +86,7 @@ namespace LicenseManager
 
             var serialHelper = new CmSerialHelper(serialStr);
             // Mask 140 serials can only be rehosted by users with special rights.
-            if (serialHelper.Mask == 140 && userWithSpecialRights == false)
+            if (serialHelper.Mask == Definitions.CmBoxMaskCMCloud && userWithSpecialRights == false)
                 return false;
 
             foreach (var lic in ticket.result.tickets[0].licenses)
@@ -113,7 +113,7 @@ namespace LicenseManager
         {
             // Same rule as for rehosting: mask 140 needs special rights.
             var serialHelper = new CmSerialHelper(serial);
-            if (serialHelper.Mask == 140 && userWithSpecialRights == false)
+            if (serialHelper.Mask == Definitions.CmBoxMaskCMCloud && userWithSpecialRights == false)
                 return false;
 
             var allTickets = GetAllTickets(true);
@@ -773,10 +773,10 @@ namespace LicenseManager
                     actId = 1000;
                 if (actId >= 1000 && actId < 2000)
                 {
-                    if (serial.Mask == 1 ||
-                        serial.Mask == 2 ||
-                        serial.Mask == 3 ||
-                        serial.Mask == 4)
+                    if (serial.Mask == Definitions.CmBoxMaskCMDongleFirstGen ||
+                        serial.Mask == Definitions.CmBoxMaskCMDongleSecondGen ||
+                        serial.Mask == Definitions.CmBoxMaskCMDongleThirdGen ||
+                        serial.Mask == Definitions.CmBoxMaskCMDongleForthGen)
                     {
                         normalBinding = jsonContainertype;
                     }
@@ -784,7 +784,7 @@ namespace LicenseManager
 
                 if (actId >= 2000 && actId < 3000)
                 {
-                    if (serial.Mask == 130)
+                    if (serial.Mask == Definitions.CmBoxMaskUFC)
                     {
                         normalBinding = jsonContainertype;
                     }
@@ -792,7 +792,7 @@ namespace LicenseManager
 
                 if (actId >= 3000 && actId < 4000)
                 {
-                    if (serial.Mask == 140)
+                    if (serial.Mask == Definitions.CmBoxMaskCMCloud)
                     {
                         normalBinding = jsonContainertype;
                     }
