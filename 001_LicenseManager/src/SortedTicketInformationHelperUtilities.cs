@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace LicenseManager
 {
-    using JsonWriterableTuple = Tuple<JsonTicketInformation, string>;
+    using TicketWithLicenseIds = Tuple<JsonTicketInformation, string>;
 
     public static class SortedTicketInformationHelperUtilities
     {
@@ -221,8 +221,8 @@ namespace LicenseManager
         {
             List<String> serialsToContinue = ticketStatus.TicketInformationHelper.GetAllSerialsToContinue();
 
-            String boxBoundTo;
-            CodeMeterWrapper cmWrapper = new CodeMeterWrapper(ticketStatus.TicketInformationHelper.FindCurrentBinding(out boxBoundTo));
+            String errorMessage;
+            CodeMeterWrapper cmWrapper = new CodeMeterWrapper(ticketStatus.TicketInformationHelper.FindCurrentBinding(out errorMessage));
             List<String> localSerials = cmWrapper.GetCmContainerList().ToList();
             // Local containers are searched in the order CodeMeter lists them, and the first one
             // that matches any serial to continue wins. The order of serialsToContinue does not
@@ -231,7 +231,7 @@ namespace LicenseManager
             {
                 // Local containers whose serial starts with the digits "140" are skipped and never
                 // offered for continuation, however they compare with the ticket's serials.
-                if (localSerial.Substring(0, 3) == 140u.ToString())
+                if (localSerial.Substring(0, 3) == Definitions.CmBoxMaskCMCloud.ToString())
                     continue;
                 foreach (String serialToContinue in serialsToContinue)
                 {
@@ -330,7 +330,7 @@ namespace LicenseManager
                             // so let's use serial that CmBox obtained to check the result of activation
                             var parameters = new WibuWrapperParaObject(allProductNames[0], ticketStatus.TicketInformationHelper, new CmSerialHelper(ticketStatus.Serial), language)
                             {
-                                TicketsWithLicenseIDs = new List<JsonWriterableTuple>(),
+                                TicketsWithLicenseIDs = new List<TicketWithLicenseIds>(),
                                 OfflineActivation = true, // this flag says us that we don't need to create/select rac-file
                                 ActivationFileName = String.Empty,
                                 Parent = null,
