@@ -263,7 +263,7 @@ namespace LicenseManager
                     // Any box without CmAct info is reported as a dongle, with CmActId "1000" and
                     // firmcode left at its default.
                     ret.name = "CmDongle";
-                    ret.cmactid = "1000";
+                    ret.cmactid = Definitions.CMActIdCmDongle;
                 }
 
                 // The handle was already released above, so this call releases it a second time.
