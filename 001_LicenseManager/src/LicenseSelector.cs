@@ -420,11 +420,11 @@ namespace LicenseManager
                 {
                     // Copy of forceDialog that may later be raised to true, so the dialog is shown
                     // even though the caller did not ask for it.
-                    bool remark_forceDialog = forceDialog;
+                    bool dialogNeeded = forceDialog;
                     bool localHostOnly = true;
                     prodLicenses = ReadCodeMeterLicenses(prodName, cmMgr, baseProductFilter, moduleCodeFilter, language, owner, /*withGui=*/withGui, /*localHostOnly=*/localHostOnly, logger);
                     // remove Viewer licences
-                    if (remark_forceDialog)
+                    if (dialogNeeded)
                     {
                         if (prodLicenses != null)
                         {
@@ -457,10 +457,10 @@ namespace LicenseManager
                                 // forced.
                                 if (prodLicenses[0].Product.LicenseIsUnprepared || prodLicenses[0].Product.ActAsBorrowServerOnly)
                                 {
-                                    remark_forceDialog = true;
+                                    dialogNeeded = true;
                                 }
                             }
-                            if (!remark_forceDialog)
+                            if (!dialogNeeded)
                             {
                                 List<CmContainer> _blacklist = null;
                                 // A failing blacklist leaves _blacklist null, and the licences are
@@ -564,15 +564,15 @@ namespace LicenseManager
             foreach (var item in boxAndProdLicList)
             {
                 var notUsableLicenseForClientDetected = false;
-                var remarkCmBoxInfo = cmManager1.GetBox(item.Server, item.Box.BoxMask, item.Box.SerialNumber, item.Product.FirmCode);
+                var cmBoxInfo = cmManager1.GetBox(item.Server, item.Box.BoxMask, item.Box.SerialNumber, item.Product.FirmCode);
                 // A container that is no longer reachable is skipped without a message.
-                if (remarkCmBoxInfo == null)
+                if (cmBoxInfo == null)
                 {
                     logger.Info(string.Format("  Invalid container detected. Licenses from '{0}\\{1}-{2}' cannot be used",
                         item.Server, item.Box.BoxMask, item.Box.SerialNumber));
                     continue;
                 }
-                Version runtimeVers = cmManager1.GetCMRuntimeInfo(item.Server, remarkCmBoxInfo, item.Product.FirmCode);
+                Version runtimeVers = cmManager1.GetCMRuntimeInfo(item.Server, cmBoxInfo, item.Product.FirmCode);
                 // Licences on servers whose CodeMeter runtime fails the version check are skipped;
                 // the minimum 6.80 shown in the log is hard-coded there and not read from
                 // CheckVersion.
@@ -582,8 +582,8 @@ namespace LicenseManager
                     // that currently acts only as a borrow server cannot be used by this client.
                     if(item.Product.LicenseTypeName == "Borrowing only" || item.Product.LicenseTypeName == "Standard & borrowing")
                     {
-                        var remarkCmManager = new CmManager();
-                        ProductLicense prodlicense = remarkCmManager.UpdateSingleLicense(item, true, false);
+                        var rereadCmMgr = new CmManager();
+                        ProductLicense prodlicense = rereadCmMgr.UpdateSingleLicense(item, true, false);
                         // If the re-read finds no product, the licence is dropped without logging
                         // and without a message.
                         if(prodlicense.Product != null)
@@ -1400,7 +1400,7 @@ namespace LicenseManager
 
             if (withGui)
             {
-                Func<List<ProductLicense>> myFuncW = () =>
+                Func<List<ProductLicense>> readWithProgressDialog = () =>
                 {
                     GUIHelper.TaskDialogWrapper.ProgressHandle progressHandle = new GUIHelper.TaskDialogWrapper.ProgressHandle(true);
                     // The read runs on a worker thread; the dialog below stays modal until
@@ -1429,7 +1429,7 @@ namespace LicenseManager
                     // accessing the reader list. We run the dialog until the search process is finished
                     // or the search should be aborted.
 
-                    TaskDialogWrapper.VisionMessageDialogButton removeRemarkFunctionResult =
+                    TaskDialogWrapper.VisionMessageDialogButton dialogResult =
                         TaskDialogWrapper.ShowVisionMessageDialog(
                             owner.Handle,
                             title,
@@ -1447,7 +1447,7 @@ namespace LicenseManager
                             /* time out */1000);
                     // Only when the dialog closed by itself is the reader finished, so its lists
                     // are read only in that case.
-                    if (removeRemarkFunctionResult == TaskDialogWrapper.VisionMessageDialogButton.AutoClosed)
+                    if (dialogResult == TaskDialogWrapper.VisionMessageDialogButton.AutoClosed)
                     {
                         if (reader.Messages.Count > 0)
                         {
@@ -1462,18 +1462,18 @@ namespace LicenseManager
                 };
 
                 logger.Info("Read the licenses before opening the dialog for product code {0}", baseProductFilter);
-                List<ProductLicense> remarkReturn;
+                List<ProductLicense> productLicenses;
                 if (owner != null && owner.InvokeRequired)
                 {
                     // Marshals onto the owner's UI thread because the progress dialog needs the
                     // owner handle on its creating thread.
-                    remarkReturn = (List<ProductLicense>)owner.Invoke(myFuncW);
+                    productLicenses = (List<ProductLicense>)owner.Invoke(readWithProgressDialog);
                 }
                 else
                 {
-                    remarkReturn = myFuncW();
+                    productLicenses = readWithProgressDialog();
                 }
-                return remarkReturn;
+                return productLicenses;
             }
             logger.Info("Read the licenses without GUI for product code {0}", baseProductFilter);
             return LicenseReader.ReadCodeMeterLicensesWithoutGui(cmMgr, baseProductFilter, moduleCodeFilter);
