@@ -115,9 +115,9 @@ namespace LicenseManager
             {
                 if (container.IsCloudContainer)
                 {
-                    CmContainer localContinerInfo = container;
-                    cmMgr.FillBoxStatus(ref localContinerInfo);
-                    cloudContainerInfo.CloudContainerList.Add(localContinerInfo);
+                    CmContainer localContainerInfo = container;
+                    cmMgr.FillBoxStatus(ref localContainerInfo);
+                    cloudContainerInfo.CloudContainerList.Add(localContainerInfo);
                 }
             }
             cloudContainerInfo.PerformanceIndicatorCheckCloudContainerStatus = stopWatch.ElapsedMilliseconds;
@@ -560,7 +560,7 @@ namespace LicenseManager
             // A separate CmManager is created here because callers such as GetDemoResultWithoutGui
             // pass null for cmMgr.
             CmManager cmManager1 = new CmManager();
-            List<DRAVOLIALicensePath> sucessUsableLic = new List<DRAVOLIALicensePath>();
+            List<DRAVOLIALicensePath> successUsableLic = new List<DRAVOLIALicensePath>();
             foreach (var item in boxAndProdLicList)
             {
                 var notUsableLicenseForClientDetected = false;
@@ -597,7 +597,7 @@ namespace LicenseManager
                             {
                                 if (!item.IsBlacklisted(_blacklist))
                                 {
-                                    sucessUsableLic.Add(item);
+                                    successUsableLic.Add(item);
                                 }
                                 else
                                 {
@@ -610,7 +610,7 @@ namespace LicenseManager
                     {
                         if (!item.IsBlacklisted(_blacklist))
                         {
-                            sucessUsableLic.Add(item);
+                            successUsableLic.Add(item);
                         }
                         else
                         {
@@ -636,10 +636,10 @@ namespace LicenseManager
                 }
             }
 
-            if (sucessUsableLic.Count > 0)
+            if (successUsableLic.Count > 0)
             {
                 logger.Info("Success: automatic booking");
-                return new LicenseSelectionResult(sucessUsableLic);
+                return new LicenseSelectionResult(successUsableLic);
             }
             return new LicenseSelectionResult(ReturnCodeEnum.NoLicenseFound);
         }

@@ -1425,7 +1425,7 @@ namespace LicenseManager
                     continue;
                 }
 
-                var transferOptioms = (CmLtTransferOptions)_cmApi.CmGetInfo(hcmseLicense, CmGetInfoOption.CM_GET_INFO_OPTION_TRANSFER_OPTIONS);
+                var transferOptions = (CmLtTransferOptions)_cmApi.CmGetInfo(hcmseLicense, CmGetInfoOption.CM_GET_INFO_OPTION_TRANSFER_OPTIONS);
                 var entry = (CmBoxEntry2)_cmApi.CmGetInfo(hcmseLicense, CmGetInfoOption.CM_GET_INFO_OPTION_BOXENTRY2);
                 var entryData = (CmEntryData[])_cmApi.CmGetInfo(hcmseLicense, CmGetInfoOption.CM_GET_INFO_OPTION_LONG_NAME);
 
@@ -1442,12 +1442,12 @@ namespace LicenseManager
                 // A license counts as a borrow server only when the transfer type is borrow server
                 // and the transfer depth is above 0. A nonzero borrow expiration then marks it as
                 // a borrow client, overriding that.
-                if (transferOptioms != null
-                    && transferOptioms.TransferType == CmLtTransferOptions.eTransferType.LT_TRANSFER_TYPE_BORROW_SERVER
-                    && transferOptioms.TransferDepth > 0)
+                if (transferOptions != null
+                    && transferOptions.TransferType == CmLtTransferOptions.eTransferType.LT_TRANSFER_TYPE_BORROW_SERVER
+                    && transferOptions.TransferDepth > 0)
                 {
                     borrowType = CmLicenseBorrowType.BorrowServer;
-                    maxBorrowAmount = transferOptioms.MaxBorrowPeriod;
+                    maxBorrowAmount = transferOptions.MaxBorrowPeriod;
                 }
 
                 if (boxEntry.TransferBorrowExpirationTime.SecondsSince01_01_2000 != 0)
