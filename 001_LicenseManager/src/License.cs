@@ -493,7 +493,7 @@ namespace LicenseManager
 			{
 				// Order matters. BoxMask 140 outranks everything, and Borrowed is checked before
 				// TotalCount 0, so a borrowed entry never shows as single user.
-				if (BoxMask == 140)
+				if (BoxMask == Definitions.CmBoxMaskCMCloud)
 					return Resources.LicenseTypeName_Cloud;
 				if (LicenseTypeName == "Borrowed")
 					return Resources.LicenseTypeName_Borrowed;
@@ -572,7 +572,7 @@ namespace LicenseManager
 		{
 			// Same BoxMask test as LicenseTypeNameAsString. Both localhost spellings map to
 			// "localhost", but a null or empty Server yields "local host".
-			if (BoxMask == 140)
+			if (BoxMask == Definitions.CmBoxMaskCMCloud)
 			    return "CmCloud";
 
 			if (Server == "local host")
@@ -643,7 +643,7 @@ namespace LicenseManager
 				return NetworkSize;
 			// For product code 40000, any two-digit prefix below 20 becomes 21, e.g. "12-500"
 			// gives "21-500". The name must then contain '-', since Substring with -1 throws.
-			if (ProductCode == 40000 && NetworksizeName.Length >= 4)
+			if (ProductCode == Definitions.VistroProductCode && NetworksizeName.Length >= 4)
 			{
 				int curInt;
 				if (Int32.TryParse(NetworksizeName.Substring(0, 2), 
@@ -748,7 +748,7 @@ namespace LicenseManager
 			int maintenanceEndYear = MaintenancePeriodEnd.DateAndTime.Year;
 
 			int firstYearValue;
-			if (FirmCode == 100321)
+			if (FirmCode == Definitions.FIRM_CODE_2015)
 				firstYearValue = 2015;
 			else
 				firstYearValue = 2018;

@@ -574,7 +574,7 @@ namespace LicenseManager
                 }
                 Version runtimeVers = cmManager1.GetCMRuntimeInfo(item.Server, cmBoxInfo, item.Product.FirmCode);
                 // Licences on servers whose CodeMeter runtime fails the version check are skipped;
-                // the minimum 6.80 shown in the log is hard-coded there and not read from
+                // the minimum 6.80 shown in the log comes from Definitions and not from
                 // CheckVersion.
                 if (cmManager1.CheckVersion(runtimeVers))
                 {
@@ -623,7 +623,7 @@ namespace LicenseManager
                     logger.Info(string.Format("  Outdated CodeMeter runtime detected. Licenses from {0} cannot be used", item.Server));
                     logger.Info(string.Format("    Found runtime version: {0}.{1} ", runtimeVers.Major, runtimeVers.Minor));
                     logger.Info(string.Format("    Minimum runtime version: {0}.{1}",
-                        6u, 80u));
+                        Definitions.CMRuntimeMinMajorVersion, Definitions.CMRuntimeMinMinorVersion));
                 }
                 // A message box is shown for every borrowing licence found, even in silent mode,
                 // because the owner is null here.
@@ -869,7 +869,7 @@ namespace LicenseManager
             CmSerialHelper cmSerial = new CmSerialHelper(serial);
             // Containers with mask 140 never report an available update, and this is checked
             // before the ticket is fetched.
-            if (cmSerial.Mask == 140)
+            if (cmSerial.Mask == Definitions.CmBoxMaskCMCloud)
             {
                 return ReturnCodeEnum.NoUpdateAvailable;
             }

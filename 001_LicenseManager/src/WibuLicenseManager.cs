@@ -497,11 +497,11 @@ namespace LicenseManager
 
             foreach (var container in ListAllCmContainers().ToList())
             {
-                container.Firmcode = 100321;
+                container.Firmcode = Definitions.FIRM_CODE_2015;
 
-                if (container.Mask == 130)
+                if (container.Mask == Definitions.CmBoxMaskUFC)
                 {
-                    container.Firmcode = 6000459;
+                    container.Firmcode = Definitions.FIRM_CODE;
                 }
 
                 allCmContainers.Add(container);
@@ -509,7 +509,7 @@ namespace LicenseManager
                 if (!container.IsOldGen && !container.IsSoftContainer && !container.IsCloudContainer)
                 {
                     var newContainer = new CmContainer(container.ToString());
-                    newContainer.Firmcode = 6000459;
+                    newContainer.Firmcode = Definitions.FIRM_CODE;
                     allCmContainers.Add(newContainer);
                 }
             }
@@ -613,7 +613,7 @@ namespace LicenseManager
                             cmContainers.Add(cmContainer);
                         }
 
-                        if (boxInfo.BoxMask == 130 && boxInfo.MajorVersion >= 3) //AXProtector
+                        if (boxInfo.BoxMask == Definitions.CmBoxMaskUFC && boxInfo.MajorVersion >= 3) //AXProtector
                         {
                             cmContainers.Add(cmContainer);
                         }
@@ -1084,7 +1084,7 @@ namespace LicenseManager
             boxInfo.SerialNumber = container.Serial;
             boxInfo.BoxMask = container.Mask;
             // Contents are read under firm code 6000459, not this instance's firm code.
-            var boxEntry2s = _cmApi.CmGetBoxContents2(hcmseContainer, cmGetBoxContentsOption, 6000459u, boxInfo);
+            var boxEntry2s = _cmApi.CmGetBoxContents2(hcmseContainer, cmGetBoxContentsOption, Definitions.FIRM_CODE, boxInfo);
             _cmApi.CmRelease(hcmseContainer);
 
             foreach (var boxEntry2 in boxEntry2s)
@@ -1152,7 +1152,7 @@ namespace LicenseManager
             boxInfo.SerialNumber = cmContainer.Serial;
             boxInfo.BoxMask = cmContainer.Mask;
             // Using Firmcode of Baustein since normal firmcode would show product
-            var boxEntrys = _cmApi.CmGetBoxContents2(hcmseContainer, cmGetBoxContentsOption, 6000459u, boxInfo);
+            var boxEntrys = _cmApi.CmGetBoxContents2(hcmseContainer, cmGetBoxContentsOption, Definitions.FIRM_CODE, boxInfo);
 
             foreach (var boxEntry in boxEntrys)
             {
