@@ -580,8 +580,7 @@ namespace LicenseManager
 			if (Server == "localhost")
 				return "localhost";
 
-			string serverName = GetNotNullServerName(Server);
-			return serverName;
+			return GetNotNullServerName(Server);
 		}
 
 		/// <summary>
@@ -801,8 +800,7 @@ namespace LicenseManager
 		{
 			get
 			{
-				string	res = FindVersionString();
-				return res;
+				return FindVersionString();
 			}
 		}
 		public string CMRuntime
