@@ -272,7 +272,7 @@ namespace LicenseManager
                         newLicense.Product.Usable = true;
 
                         // When there are additional modules, then checkboxes of modules shall be selectable instead of the product
-                        if (newLicense.Product.LicenseType != 0)
+                        if (newLicense.Product.LicenseType != (int)CmLicenseBorrowType.StandardLicense)
                         {
                             if (newLicense.Product.LicenseIsUnprepared || newLicense.Product.ActAsBorrowServerOnly)
                                 newLicense.Product.Usable = false;
