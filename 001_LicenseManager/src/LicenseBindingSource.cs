@@ -762,12 +762,12 @@ namespace LicenseManager
 
             string licenseNamesFilePath = GetLicensesNamesFilePath(appDataPath);
             log.Info($"LicensesNamesPath: {licenseNamesFilePath}");
-            LicenseNamesConfig product1Config = LicenseNamesConfig.ReadConfig(licenseNamesFilePath);
-            if (product1Config != null)
+            LicenseNamesConfig licenseNamesConfig = LicenseNamesConfig.ReadConfig(licenseNamesFilePath);
+            if (licenseNamesConfig != null)
             {
                 foreach (ProductLicense prodLicense in _licenseData.ProdLicenses)
                 {
-                    string licensename = LicenseNamesConfig.FindLicenseName(product1Config, prodLicense);
+                    string licensename = LicenseNamesConfig.FindLicenseName(licenseNamesConfig, prodLicense);
                     if (!string.IsNullOrEmpty(licensename))
                     {
                         prodLicense.Product.BoundLicenseName = licensename;
