@@ -45,7 +45,7 @@ namespace LicenseManager
         {
             get
             {
-                return (Mask == 130);
+                return (Mask == Definitions.CmBoxMaskUFC);
             }
         }
 
@@ -54,7 +54,7 @@ namespace LicenseManager
         {
             get
             {
-                return Mask == 140;
+                return Mask == Definitions.CmBoxMaskCMCloud;
             }
         }
 
