@@ -14,10 +14,10 @@ namespace LicenseManager
         /// LicenseSelector.ProductIntName, so renaming it changes suite mapping.
         /// </summary>
         public static readonly ProductFilter Visum =
-            new ProductFilter(10000, null, "VISUM", "DRAVOLIA Visum", CheckTypeEnum.Equal);
+            new ProductFilter(Definitions.VisumProductCode, null, "VISUM", "DRAVOLIA Visum", CheckTypeEnum.Equal);
 
         public static readonly ProductFilter Vissim =
-            new ProductFilter(20000, null, "VISSIM", "DRAVOLIA Vissim", CheckTypeEnum.Equal);
+            new ProductFilter(Definitions.VissimProductCode, null, "VISSIM", "DRAVOLIA Vissim", CheckTypeEnum.Equal);
 
         /// <summary>
         /// Previewer, PreviewerForVisum, PreviewerForVistro and Viewer all reuse 20000. Code that
@@ -41,16 +41,16 @@ namespace LicenseManager
         /// Viswalk's 30000 block is served by the Vissim table, not a table of its own.
         /// </summary>
         public static readonly ProductFilter Viswalk =
-            new ProductFilter(30000, null, "VISWALK", "DRAVOLIA Viswalk", CheckTypeEnum.Equal);
+            new ProductFilter(Definitions.ViswalkProductCode, null, "VISWALK", "DRAVOLIA Viswalk", CheckTypeEnum.Equal);
 
         /// <summary>
         /// Vistro's 40000 block is served by the Visum table's 40xxx cases.
         /// </summary>
         public static readonly ProductFilter Vistro =
-            new ProductFilter(40000, null, "VISTRO", "DRAVOLIA Vistro", CheckTypeEnum.Equal);
+            new ProductFilter(Definitions.VistroProductCode, null, "VISTRO", "DRAVOLIA Vistro", CheckTypeEnum.Equal);
 
         //used in Visum due to migration-logic
-        public static readonly ProductFilter Suite = new ProductFilter(70000, null, "SUITE", null, CheckTypeEnum.Equal);
+        public static readonly ProductFilter Suite = new ProductFilter(Definitions.SuiteProductCode, null, "SUITE", null, CheckTypeEnum.Equal);
 
         /// <summary>
         /// SAW has neither an internal name nor a display name, so it can never be chosen by
