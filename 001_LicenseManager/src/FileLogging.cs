@@ -39,9 +39,9 @@ namespace LicenseManager
         /// Schreibt eine Datei in den Log-Unterordner
         /// </summary>
         /// <param name="fileExtension">File-Extension</param>
-        /// <param name="fileContext">Inhalt der Datei</param>
+        /// <param name="fileContent">Inhalt der Datei</param>
         /// <param name="cmContainer">Teil des Dateinamens</param>
-        public void WriteFile(string fileExtension, byte[] fileContext, CmContainer cmContainer)
+        public void WriteFile(string fileExtension, byte[] fileContent, CmContainer cmContainer)
         {
             if (Enabled())
             {
@@ -52,7 +52,7 @@ namespace LicenseManager
                     DateTime time = DateTime.Now;
                     // The container goes into the name through its ToString output.
                     string fileName = string.Format(FILE_NAME_FORMAT, time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, cmContainer, fileExtension);
-                    File.WriteAllBytes(path + "\\" + fileName, fileContext);
+                    File.WriteAllBytes(path + "\\" + fileName, fileContent);
                 }
                 catch (Exception) { } // Otherwise do nothing!
             }
