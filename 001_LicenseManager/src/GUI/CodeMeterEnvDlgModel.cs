@@ -47,10 +47,10 @@ namespace LicenseManager.GUI
         {
             // The timeout scales with the number of configured search entries: three entries give
             // 300 seconds, none gives the 100 second default.
-            var dummy = CmManager.GetServerSearchList();
-            if (dummy.Count > 0)
+            var serverSearchList = CmManager.GetServerSearchList();
+            if (serverSearchList.Count > 0)
             {
-                Timeout = TimeSpan.FromSeconds(dummy.Count * 100);  // 100 seconds for each server
+                Timeout = TimeSpan.FromSeconds(serverSearchList.Count * 100);  // 100 seconds for each server
             }
             else
             {
@@ -259,10 +259,10 @@ namespace LicenseManager.GUI
                 foreach (var searchServer in serverSearchListNamesFromRegistry)
                 {
                     // not found servers in the searchresult
-                    bool modifiedNameWasFound = false;
+                    bool aliasWasFound = false;
                     if (!searchResult.Any((serverResultItem) => (serverResultItem.Item2.ToUpperInvariant() == searchServer.ToUpperInvariant())))
                     {
-                        modifiedNameWasFound = false;
+                        aliasWasFound = false;
                         string serverName = searchServer;
                         // try to find (resolve) an alias for the brocken name
                         try
@@ -270,8 +270,8 @@ namespace LicenseManager.GUI
                             // Resolution failures are ignored; the entry then stays unmarked and
                             // is added with a false flag.
                             IPHostEntry ipHostEntry = Dns.GetHostEntry(searchServer);
-                            modifiedNameWasFound = searchResult.Any((serverResultItem) => (serverResultItem.Item2.ToUpperInvariant() == ipHostEntry.HostName.ToUpperInvariant()));
-                            if (modifiedNameWasFound)
+                            aliasWasFound = searchResult.Any((serverResultItem) => (serverResultItem.Item2.ToUpperInvariant() == ipHostEntry.HostName.ToUpperInvariant()));
+                            if (aliasWasFound)
                             {
                                 serverName = searchServer + " " + string.Format(Resources.LicenseDialog_AliasFor, ipHostEntry.HostName);
                             }
@@ -280,8 +280,8 @@ namespace LicenseManager.GUI
                         {
                         }
 
-                        searchResult.Add(new Tuple<bool, string>(modifiedNameWasFound, serverName));
-                        if (modifiedNameWasFound)
+                        searchResult.Add(new Tuple<bool, string>(aliasWasFound, serverName));
+                        if (aliasWasFound)
                         {
                             Logger.Info(" ServerName: " + serverName + " will be added as Alias");
                         }
@@ -294,20 +294,20 @@ namespace LicenseManager.GUI
                 
                 // 5th Step: Final Collection of Names
                 // go thru the search result
-                foreach (var searchServer in searchResult)
+                foreach (var resultItem in searchResult)
                 {
 
                     // Only entries flagged true reach the grid; unresolved stored names already
                     // exist there from step one.
-                    if (searchServer.Item1)
+                    if (resultItem.Item1)
                     {
                         // The name lookup is case sensitive here, so a found name differing only
                         // in case from a stored row becomes a second row.
-                        var entryFromRegistry = serverSearchListEntries.FirstOrDefault((e)=>(e.Name == searchServer.Item2));
+                        var entryFromRegistry = serverSearchListEntries.FirstOrDefault((e)=>(e.Name == resultItem.Item2));
 
                         if (entryFromRegistry == null)
                         {
-                            serverSearchListEntries.Add(new ServerSearchListInfo(ScaleDPI, searchServer.Item2, true, false));
+                            serverSearchListEntries.Add(new ServerSearchListInfo(ScaleDPI, resultItem.Item2, true, false));
                         }
                         else
                         {
@@ -334,8 +334,7 @@ namespace LicenseManager.GUI
 
         private List<string> FindServerFromRegistryNew()
         {
-            var dummy2 = CmManager.GetServerSearchList();
-            return dummy2.ToList();
+            return CmManager.GetServerSearchList().ToList();
         }
 
         /// <summary>
@@ -362,12 +361,12 @@ namespace LicenseManager.GUI
                 // stored entries,string aliases and give servers a more search entry
                 string[] serverNames = cmMgr.GetServerNames();
                 var searchResult = serverNames.ToList();
-                List<Tuple<bool, string>> al = new List<Tuple<bool, string>>();
+                List<Tuple<bool, string>> modifiedSearchResult = new List<Tuple<bool, string>>();
 
                 // 3. modify the searchresult
                 foreach (var serverName in searchResult)
                 {
-                    bool rangeWasSucessfull = false;
+                    bool modifiedNameWasFound = false;
 
                     // do not use the real name, a user can use a better or simpler name
                     // here we have the situation, if user name equal the beginning of the search result 
@@ -375,15 +374,15 @@ namespace LicenseManager.GUI
                     {
                         if (serverName.ToUpperInvariant().StartsWith(searchServer.ToUpperInvariant()))
                         {
-                            al.Add(new Tuple<bool, string>(true, searchServer));
-                            rangeWasSucessfull = true;
+                            modifiedSearchResult.Add(new Tuple<bool, string>(true, searchServer));
+                            modifiedNameWasFound = true;
                             break;
                         }
                     }
 
-                    if (!rangeWasSucessfull)
+                    if (!modifiedNameWasFound)
                     {
-                        al.Add(new Tuple<bool,string>(true, serverName));
+                        modifiedSearchResult.Add(new Tuple<bool,string>(true, serverName));
                     }
                 }
 
@@ -391,7 +390,7 @@ namespace LicenseManager.GUI
                 foreach (var searchServer in ServerSearchListNamesFromRegistry)
                 {
                     // not found servers in the searchresult
-                    if (!al.Any((serverResultItem) => (serverResultItem.Item2.ToUpperInvariant() == searchServer.ToUpperInvariant())))
+                    if (!modifiedSearchResult.Any((serverResultItem) => (serverResultItem.Item2.ToUpperInvariant() == searchServer.ToUpperInvariant())))
                     {
                         bool aliasIsSuccessfull = false;
                         string serverName = searchServer;
@@ -399,7 +398,7 @@ namespace LicenseManager.GUI
                         try
                         {
                             var hostEntry = Dns.GetHostEntry(searchServer);
-                            aliasIsSuccessfull = al.Any((serverResultItem) => (serverResultItem.Item2.ToUpperInvariant() == hostEntry.HostName.ToUpperInvariant()));
+                            aliasIsSuccessfull = modifiedSearchResult.Any((serverResultItem) => (serverResultItem.Item2.ToUpperInvariant() == hostEntry.HostName.ToUpperInvariant()));
                             if (aliasIsSuccessfull)
                             {
                                 serverName = searchServer + " " + string.Format(Resources.LicenseDialog_AliasFor, hostEntry.HostName);
@@ -409,13 +408,13 @@ namespace LicenseManager.GUI
                         {
                         }
 
-                        al.Add(new Tuple<bool, string>(aliasIsSuccessfull, serverName));
+                        modifiedSearchResult.Add(new Tuple<bool, string>(aliasIsSuccessfull, serverName));
                     }
                 }
                 
                 // 5. Final Collection of Names
                 // go thru the search result
-                foreach (var item in al)
+                foreach (var item in modifiedSearchResult)
                 {
 
                     if (item.Item1)
@@ -497,8 +496,8 @@ namespace LicenseManager.GUI
         public bool EditServerRegistryInfo(int position, string adress, out ServerSearchListInfo.Status status)
         {   
             status = ServerSearchListInfo.Status.Ok;
-            var t = ServerSearchListEntries[position];
-            if (t == null)
+            var entry = ServerSearchListEntries[position];
+            if (entry == null)
             {
                 status = ServerSearchListInfo.Status.Unknown;
                 return false;
@@ -514,7 +513,7 @@ namespace LicenseManager.GUI
 
             // Renaming a row to its current name is reported as Exists and leaves the row
             // unchanged.
-            if (t.Name == adress)
+            if (entry.Name == adress)
             {
                 status = ServerSearchListInfo.Status.Exists;
                 return false;
