@@ -22,8 +22,8 @@ namespace LicenseManager.GUI
         {
         }
 
-        public Cmu32OperationException(string name, string stdOut, string stdError)
-            : base(name)
+        public Cmu32OperationException(string message, string stdOut, string stdError)
+            : base(message)
         {
             StdOut = stdOut;
             StdError = stdError;
