@@ -25,10 +25,10 @@ namespace LicenseManager.GUI
             _startUp = true;
         }
 
-        public void InitializeBase(Button okbutton, Label readInLabel, string environmentalkey)
+        public void InitializeBase(Button okbutton, Label readyInLabel, string environmentalkey)
         {
             _okButton = okbutton;
-            _readyInLabel = readInLabel;
+            _readyInLabel = readyInLabel;
             _environmentalKey = environmentalkey;
             _environmentalClearedKey = environmentalkey + "_ISCLEARED";
 
@@ -54,9 +54,8 @@ namespace LicenseManager.GUI
         private void timer_Tick(object sender, EventArgs e)
         {
             Duration += 1000;
-            int waitingTime = WaitingTime;
             _readyInLabel.Visible = true;
-            _readyInLabel.Text = String.Format(SharedResources.Properties.Resources.LabelNextTry, (waitingTime - Duration) / 1000);
+            _readyInLabel.Text = String.Format(SharedResources.Properties.Resources.LabelNextTry, (WaitingTime - Duration) / 1000);
             // Label shows remaining seconds before this check, so the final tick briefly shows
             // zero.
             if (Duration < WaitingTime) return;
