@@ -42,9 +42,9 @@ namespace LicenseManager.GUI
 		[Browsable(false)]
 		public uint Firmcode { get; set; }
 		[Browsable(false)]
-		public bool IsSoftContainer { get => Mask == 130; }
+		public bool IsSoftContainer { get => Mask == Definitions.CmBoxMaskUFC; }
 		[Browsable(false)]
-		public bool IsCloudContainer { get => Mask == 140; }
+		public bool IsCloudContainer { get => Mask == Definitions.CmBoxMaskCMCloud; }
 		/// <summary>
 		/// These checks match on the displayed name, so a locked container's replaced name never
 		/// matches.
