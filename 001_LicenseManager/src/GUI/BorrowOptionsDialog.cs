@@ -92,19 +92,17 @@ namespace LicenseManager.GUI
         private bool FillContainerControl()
         {
             var codeMeterRuntime = new WibuLicenseManager(_cmlicense.FirmCode, null);
-            var list = codeMeterRuntime.ListAllCmContainersForBorrowing("2003", _cmlicense.Mask, _cmlicense.Serial, false, true);
+            var list = codeMeterRuntime.ListAllCmContainersForBorrowing(Definitions.CMActIdBorrowClient, _cmlicense.Mask, _cmlicense.Serial, false, true);
             comboBoxContainer.Items.Clear();
             foreach (var item in list)
             {
                 if (item.CreateAutomatically)
                 {
-                    var tmpItem = new CodeMeterContainerComboboxItem() {VisibleText = SharedResources.Properties.Resources.SoftContainer, Container = item };
-                    comboBoxContainer.Items.Add(tmpItem);
+                    comboBoxContainer.Items.Add(new CodeMeterContainerComboboxItem() {VisibleText = SharedResources.Properties.Resources.SoftContainer, Container = item });
                 }
                 if (item.Mask == 3)
                 {
-                    var tmpItem = new CodeMeterContainerComboboxItem() { VisibleText = (String.Format(SharedResources.Properties.Resources.CMStick_WithSerial, item.ToString())), Container = item };
-                    comboBoxContainer.Items.Add(tmpItem);
+                    comboBoxContainer.Items.Add(new CodeMeterContainerComboboxItem() { VisibleText = (String.Format(SharedResources.Properties.Resources.CMStick_WithSerial, item.ToString())), Container = item });
                 }
 
             }
