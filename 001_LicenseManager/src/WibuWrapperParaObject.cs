@@ -21,7 +21,7 @@ namespace LicenseManager
       string languageCode)
     {
       // A missing helper or a zero mask both leave Serial empty, which makes
-      // FindCurrentContinerBinding fall back to the lookup without a serial.
+      // FindCurrentContainerBinding fall back to the lookup without a serial.
       if (serial == null || serial.Mask == 0)
       {
         Serial = string.Empty;
@@ -37,7 +37,7 @@ namespace LicenseManager
       Logger = new Logger(ProductName.InternName);
 
       string errorMessage;
-      FindCurrentContinerBinding(out errorMessage);
+      FindCurrentContainerBinding(out errorMessage);
       // Runs after the current binding is found, because the CodeMeterWrapper is built from that
       // binding; swapping the two calls would query with a null or stale binding.
       FindExtendedSerialAndSetNewSerialForCloudContainer();
@@ -59,7 +59,7 @@ namespace LicenseManager
       }
     }
 
-    public bool FindCurrentContinerBinding(out string errorMessage)
+    public bool FindCurrentContainerBinding(out string errorMessage)
     {
       // With no serial, the helper picks the current binding by itself; otherwise the parsed
       // serial selects it.
@@ -180,14 +180,14 @@ namespace LicenseManager
     /// matching binding wins. Every type seen before the match is added to the caller's list, so
     /// duplicates can appear.
     /// </summary>
-    public bool SetCurrentBindingFromActivationFile(string fullFileName, ref List<JsonCmContainerType.CmContainerType> expectedContainerTpye)
+    public bool SetCurrentBindingFromActivationFile(string fullFileName, ref List<JsonCmContainerType.CmContainerType> expectedContainerTypes)
     {
       var helper = new CmSerialHelper(Path.GetFileNameWithoutExtension(fullFileName));
       foreach (var binding in AvailableContainerBindings)
       {
         if (binding.getCmContainerType() == JsonCmContainerType.CmContainerType.CmCloudContainer)
         {
-          expectedContainerTpye.Add(JsonCmContainerType.CmContainerType.CmCloudContainer);
+          expectedContainerTypes.Add(JsonCmContainerType.CmContainerType.CmCloudContainer);
           if (helper.Mask == 140)
           {
             CurrentContainerBinding = binding;
@@ -196,7 +196,7 @@ namespace LicenseManager
         }
         if (binding.getCmContainerType() == JsonCmContainerType.CmContainerType.CmActLicense)
         {
-          expectedContainerTpye.Add(JsonCmContainerType.CmContainerType.CmActLicense);
+          expectedContainerTypes.Add(JsonCmContainerType.CmContainerType.CmActLicense);
           if (helper.Mask == 130)
           {
             CurrentContainerBinding = binding;
@@ -205,7 +205,7 @@ namespace LicenseManager
         }
         if (binding.getCmContainerType() == JsonCmContainerType.CmContainerType.CmDongle)
         {
-          expectedContainerTpye.Add(JsonCmContainerType.CmContainerType.CmDongle);
+          expectedContainerTypes.Add(JsonCmContainerType.CmContainerType.CmDongle);
           if (helper.Mask < 10)
           {
             CurrentContainerBinding = binding;
@@ -215,9 +215,9 @@ namespace LicenseManager
       }
       // The list is checked without being cleared first, so InvalidContainer is only added when
       // the caller passed an empty list and no bindings were available.
-      if (expectedContainerTpye.Count == 0)
+      if (expectedContainerTypes.Count == 0)
       {
-        expectedContainerTpye.Add(JsonCmContainerType.CmContainerType.InvalidContainer);
+        expectedContainerTypes.Add(JsonCmContainerType.CmContainerType.InvalidContainer);
       }
       return false;
     }
