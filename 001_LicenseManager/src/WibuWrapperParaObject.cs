@@ -126,16 +126,16 @@ namespace LicenseManager
       else
       {
         // Firm codes other than the two handled here yield an empty string.
-        if (firmCode == 100321)
+        if (firmCode == Definitions.FIRM_CODE_2015)
         {
           dongleStr = SharedResources.Properties.Resources.DongleTypeUSB;
         }
-        if (firmCode == 6000459)
+        if (firmCode == Definitions.FIRM_CODE)
         {
           CmSerialHelper helper = new CmSerialHelper(Serial);
           // Mask 140 marks a cloud container under this firm code, and any other mask marks a
           // software container; SetCurrentBindingFromActivationFile uses the same 140 rule.
-          if (helper.Mask == 140)
+          if (helper.Mask == Definitions.CmBoxMaskCMCloud)
           {
             dongleStr = SharedResources.Properties.Resources.DongleTypeCloud;
           }
@@ -188,7 +188,7 @@ namespace LicenseManager
         if (binding.getCmContainerType() == JsonCmContainerType.CmContainerType.CmCloudContainer)
         {
           expectedContainerTypes.Add(JsonCmContainerType.CmContainerType.CmCloudContainer);
-          if (helper.Mask == 140)
+          if (helper.Mask == Definitions.CmBoxMaskCMCloud)
           {
             CurrentContainerBinding = binding;
             return true;
@@ -197,7 +197,7 @@ namespace LicenseManager
         if (binding.getCmContainerType() == JsonCmContainerType.CmContainerType.CmActLicense)
         {
           expectedContainerTypes.Add(JsonCmContainerType.CmContainerType.CmActLicense);
-          if (helper.Mask == 130)
+          if (helper.Mask == Definitions.CmBoxMaskUFC)
           {
             CurrentContainerBinding = binding;
             return true;
