@@ -14,7 +14,7 @@ namespace LicenseManager.GUI
     {
         private readonly string _initialMd5Hash;
         private readonly string _activationFileName;
-        private readonly string _receiptFileNameName;
+        private readonly string _receiptFileName;
         private readonly bool _continueActivation = false;
 
 		public OfflineActionOptionsDialog(WibuWrapperParaObject para)
@@ -28,13 +28,12 @@ namespace LicenseManager.GUI
 			}
 
 			_activationFileName = para.ActivationFileName;
-			var _updateFileName = para.UpdateFileName;
 			// The receipt path is the activation file path, so a receipt is detected when that
 			// file's content changes.
-			_receiptFileNameName = para.ActivationFileName;
+			_receiptFileName = para.ActivationFileName;
 
 			licenseActivationFile.Text = _activationFileName;
-			licenseUpdateFile.Text = _updateFileName;
+			licenseUpdateFile.Text = para.UpdateFileName;
 			// Clears the placeholder text set by SetControlTextsFromSharedResourcesForTranslation.
 			// The timer treats any non-empty text as a found receipt, so this must run after that
 			// call.
@@ -42,7 +41,7 @@ namespace LicenseManager.GUI
 
             labelHeading1.Text = SharedResources.Properties.Resources.OfflineActionOptionsDialog_Heading1;
             var dongleTypeInfo = SharedResources.Properties.Resources.DongleTypeUSB;
-            if (para.GetFirmCodeCurrentBinding() == 6000459)
+            if (para.GetFirmCodeCurrentBinding() == Definitions.FIRM_CODE)
             {
                 dongleTypeInfo = SharedResources.Properties.Resources.DongleTypeSoft;
             }
@@ -117,7 +116,7 @@ namespace LicenseManager.GUI
 			// receipt.
 			if (newMd5Hash != _initialMd5Hash)
 			{
-				licenseReceiptFileValue.Text = _receiptFileNameName;
+				licenseReceiptFileValue.Text = _receiptFileName;
 			}
 
 			// Text can also come from the Select button, but it only takes effect on a tick where
@@ -125,7 +124,7 @@ namespace LicenseManager.GUI
 			if (!string.IsNullOrEmpty(licenseReceiptFileValue.Text))
 			{
 				buttonFinish.Enabled = true;
-				licenseReceiptFileValue.Text = _receiptFileNameName;
+				licenseReceiptFileValue.Text = _receiptFileName;
 				licenseReceiptFileValue.ForeColor = SystemColors.ControlText;
 			}
 		}
@@ -143,7 +142,7 @@ namespace LicenseManager.GUI
 
 		private void buttonSelectReceiptFile_Click(object sender, EventArgs e)
 		{
-            using var supportDialog = new OpenFileDialog
+            using var openFileDialog = new OpenFileDialog
             {
                 Title = SharedResources.Properties.Resources.TicketsDialog_SelectLicenseActivationFile,
                 Filter = SharedResources.Properties.Resources.TicketsDialog_SelectLicenseActivationFile_Filter,
@@ -151,8 +150,8 @@ namespace LicenseManager.GUI
             };
 
             // Cancelling leaves the current receipt text unchanged.
-            if (supportDialog.ShowDialog() != DialogResult.OK) return;
-            licenseReceiptFileValue.Text = supportDialog.FileName;
+            if (openFileDialog.ShowDialog() != DialogResult.OK) return;
+            licenseReceiptFileValue.Text = openFileDialog.FileName;
         }
 	}
 }
