@@ -12,7 +12,7 @@ namespace LicenseManager.GUI
         /// <summary>
         ///     Normally not used, only added for the WibuWorkaround in TicketDown.
         /// </summary>
-        private string _lastActvatedTicketId;
+        private string _lastActivatedTicketId;
 
         public bool TicketFormatValidated;
         private ActivationMode _ticketMode;
@@ -117,12 +117,12 @@ namespace LicenseManager.GUI
 
         private void SetLastActivatedTicketId(string ticketId)
         {
-            _lastActvatedTicketId = ticketId;
+            _lastActivatedTicketId = ticketId;
         }
 
         public string GetLastActivatedTicketId()
         {
-            return _lastActvatedTicketId;
+            return _lastActivatedTicketId;
         }
 
         private bool IsAlreadyActivated()
@@ -451,15 +451,14 @@ namespace LicenseManager.GUI
                 if (ticketUpdateAvailableReturnCode == ReturnCodeEnum.TicketIsNotFreeToActivate)
                 {
                     // search in all available containers for the current product / ticket and return serial number
-                    String currentBindingJsonStr;
+                    String errorMessage;
 
-                    JsonCmContainerType containerType = ticketInformationHelper.FindCurrentBinding(out currentBindingJsonStr);
+                    JsonCmContainerType containerType = ticketInformationHelper.FindCurrentBinding(out errorMessage);
                     if (containerType == null)
                     {
                         TicketStatus = null;
 
-                        string error = currentBindingJsonStr;
-                        Misc.ShowMessageBoxWithOwner(Owner, error, SharedResources.Properties.Resources.MsgBoxCaption_Std, MessageBoxIcon.Error, Logger);
+                        Misc.ShowMessageBoxWithOwner(Owner, errorMessage, SharedResources.Properties.Resources.MsgBoxCaption_Std, MessageBoxIcon.Error, Logger);
                         return false;
                     }
 
@@ -1112,13 +1111,13 @@ namespace LicenseManager.GUI
             }
             List<CmSerialHelper> serials = TicketStatus.TicketInformationHelper.GetAllSerials();
 
-            String currentBindingJsonStr;
+            String errorMessage;
 
-            JsonCmContainerType containerType = TicketStatus.TicketInformationHelper.FindCurrentBinding(out currentBindingJsonStr);
+            JsonCmContainerType containerType = TicketStatus.TicketInformationHelper.FindCurrentBinding(out errorMessage);
             if (containerType == null)
             {
                 TicketStatus = null;
-                Misc.ShowMessageBoxWithOwner(Owner, currentBindingJsonStr, SharedResources.Properties.Resources.MsgBoxCaption_Std, MessageBoxIcon.Error, Logger);
+                Misc.ShowMessageBoxWithOwner(Owner, errorMessage, SharedResources.Properties.Resources.MsgBoxCaption_Std, MessageBoxIcon.Error, Logger);
                 return false;
             }
 
@@ -1196,15 +1195,15 @@ namespace LicenseManager.GUI
             }
 
             JsonCmContainerType[] jsonCmContainerAvailableBindings;
-            string errorAvailableBindingJsonStr;
+            string errorMessage;
 
-            jsonCmContainerAvailableBindings = TicketStatus.TicketInformationHelper.FindAvailableBindings(out errorAvailableBindingJsonStr);
+            jsonCmContainerAvailableBindings = TicketStatus.TicketInformationHelper.FindAvailableBindings(out errorMessage);
             List<CmSerialHelper> serials = TicketStatus.TicketInformationHelper.GetAllSerials();
 
             if (jsonCmContainerAvailableBindings == null)
             {
                 TicketStatus = null;
-                Misc.ShowMessageBoxWithOwner(Owner, errorAvailableBindingJsonStr, SharedResources.Properties.Resources.MsgBoxCaption_Std, MessageBoxIcon.Error, Logger);
+                Misc.ShowMessageBoxWithOwner(Owner, errorMessage, SharedResources.Properties.Resources.MsgBoxCaption_Std, MessageBoxIcon.Error, Logger);
                 return false;
             }
 
@@ -1468,9 +1467,9 @@ namespace LicenseManager.GUI
                 }
 
                 edTicket.Text = clipboard;
-                foreach (string splittedectet in splittedText)
+                foreach (string part in splittedText)
                 {
-                    if (splittedectet.Length != 5)
+                    if (part.Length != 5)
                     {
                         edTicket.Text = "";
                         return;
