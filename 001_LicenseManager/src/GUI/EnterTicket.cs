@@ -318,10 +318,7 @@ namespace LicenseManager.GUI
             {
                 if (wibuWrapperParaObject.TicketMode != ActivationMode.LicenseActivation)
                 {
-                    string containerSerial;
-
-                    containerSerial = string.IsNullOrEmpty(Serial) ? TicketStatus.Serial : Serial;
-                    wibuWrapperParaObject.Serial = containerSerial;
+                    wibuWrapperParaObject.Serial = string.IsNullOrEmpty(Serial) ? TicketStatus.Serial : Serial;
                 }
             }
             return StartActivationProgressDialog(ref wibuWrapperParaObject);
@@ -1074,7 +1071,7 @@ namespace LicenseManager.GUI
             {
                 if (containerType == JsonCmContainerType.CmContainerType.CmCloudContainer)
                 {
-                    if (jsonCmContainerType.cmactid == "3000")
+                    if (jsonCmContainerType.cmactid == Definitions.CMActIdCloud)
                     {
                         return jsonCmContainerType;
                     }
@@ -1082,7 +1079,7 @@ namespace LicenseManager.GUI
 
                 if (containerType == JsonCmContainerType.CmContainerType.CmActLicense)
                 {
-                    if (jsonCmContainerType.cmactid == "2001" || jsonCmContainerType.cmactid == "2002")
+                    if (jsonCmContainerType.cmactid == Definitions.CMActIdActLicense || jsonCmContainerType.cmactid == Definitions.CMActIdActLicenseVM)
                     {
                         return jsonCmContainerType;
                     }
@@ -1090,7 +1087,7 @@ namespace LicenseManager.GUI
 
                 if (containerType == JsonCmContainerType.CmContainerType.CmDongle)
                 {
-                    if (jsonCmContainerType.cmactid == "1000")
+                    if (jsonCmContainerType.cmactid == Definitions.CMActIdCmDongle)
                     {
                         return jsonCmContainerType;
                     }
