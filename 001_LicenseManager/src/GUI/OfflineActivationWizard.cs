@@ -850,11 +850,10 @@ namespace LicenseManager.GUI
         tableLayoutPanelExplaination.GetCellPosition(labelFirst);
       float firstColumnWidth = tableLayoutPanelExplaination.GetColumnWidths()[p.Column];
 
-      int width = Width;
       Size maxSize = growLabel.MaximumSize;
       // The label may span the form width minus the numbering column and a 50 px margin. For
       // example, a width of 600 with a 40 px column gives 510.
-      maxSize.Width = width - (int) firstColumnWidth - 50;
+      maxSize.Width = Width - (int) firstColumnWidth - 50;
       growLabel.MaximumSize = maxSize;
 
       growLabel.ResizeLabel();
@@ -981,10 +980,10 @@ namespace LicenseManager.GUI
       return false;
     }
 
-    private static bool CreateRaUFile(string contextBase64, ref WibuWrapperParaObject para)
+    private static bool CreateRaUFile(string contentBase64, ref WibuWrapperParaObject para)
     {
       // Invalid Base64 content throws FormatException here, and this method does not catch it.
-      byte[] bytesContent = System.Convert.FromBase64String(contextBase64);
+      byte[] bytesContent = System.Convert.FromBase64String(contentBase64);
       string content = System.Text.Encoding.ASCII.GetString(bytesContent);
 
       string folder = null;
