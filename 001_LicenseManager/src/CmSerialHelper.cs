@@ -26,7 +26,7 @@ namespace LicenseManager
         public CmSerialHelper(string serial)
         {
             // ignore manufacturer and finn information that are added to serial number
-            serial = serial.Replace(string.Format("_{0}", 100321u), "").Replace(string.Format("_{0}", 6000459u), "");
+            serial = serial.Replace(string.Format("_{0}", Definitions.FIRM_CODE_2015), "").Replace(string.Format("_{0}", Definitions.FIRM_CODE), "");
 
             // split serial number if given
             string[] serialSplit = serial.Split('-');
@@ -98,7 +98,7 @@ namespace LicenseManager
         /// </summary>
         public bool CloudContainer
         {
-            get { if (Mask == 140) return true; return false; }
+            get { if (Mask == Definitions.CmBoxMaskCMCloud) return true; return false; }
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace LicenseManager
         /// </summary>
         public bool ActContainer
         {
-            get { if (Mask == 130) return true; return false; }
+            get { if (Mask == Definitions.CmBoxMaskUFC) return true; return false; }
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace LicenseManager
         /// </summary>
         public bool IsSoftContainer
         {
-            get { return Mask == 130; }
+            get { return Mask == Definitions.CmBoxMaskUFC; }
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace LicenseManager
         /// </summary>
         public bool IsCloudContainer
         {
-            get { return Mask == 140; }
+            get { return Mask == Definitions.CmBoxMaskCMCloud; }
         }
 
         public bool IsCmStick

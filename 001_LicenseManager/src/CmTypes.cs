@@ -54,9 +54,9 @@ namespace LicenseManager
         /// </summary>
         public bool IsOldGen => Mask == 1 || Mask == 2;
 
-        public bool IsSoftContainer => Mask == 130;
+        public bool IsSoftContainer => Mask == Definitions.CmBoxMaskUFC;
 
-        public bool IsCloudContainer => Mask == 140;
+        public bool IsCloudContainer => Mask == Definitions.CmBoxMaskCMCloud;
 
         /// <summary>
         /// Mask 4 counts as a stick but is also matched by IsForthGenOrNewerContainer.
@@ -73,7 +73,7 @@ namespace LicenseManager
         /// True for every mask other than 1, 2, 3, 130 and 140, including a mask of 0 from a failed
         /// parse.
         /// </summary>
-        public bool IsForthGenOrNewerContainer => Mask != 130 && Mask != 140 && Mask != 1 && Mask != 2 && Mask != 3;
+        public bool IsForthGenOrNewerContainer => Mask != Definitions.CmBoxMaskUFC && Mask != Definitions.CmBoxMaskCMCloud && Mask != 1 && Mask != 2 && Mask != 3;
 
         public bool IsVisionWhateverCloudContainer { get; set; }
 

@@ -381,7 +381,7 @@ namespace LicenseManager
             System.Diagnostics.Stopwatch totalStopwatch = System.Diagnostics.Stopwatch.StartNew();
             var boxActId = CmManager.GetActId(curBox.BoxInfo);
             // Box mask 140 is labeled as a cloud container when no ActId exists.
-            var boxLabel = boxActId != null ? boxActId : (curBox.BoxInfo.BoxMask == 140 ? "CmCloud" : "CodeMeter(USB)");
+            var boxLabel = boxActId != null ? boxActId : (curBox.BoxInfo.BoxMask == Definitions.CmBoxMaskCMCloud ? "CmCloud" : "CodeMeter(USB)");
             var boxKey = string.Format("{0}-{1}@{2}", curBox.BoxInfo.BoxMask, curBox.BoxInfo.SerialNumber, boxLabel);
             logger2.Info("   AddOrUpdateLicensesFromOneBox " + boxKey + "...");
             // With an ActId filter, only the box with exactly that ActId is read; without one,
