@@ -472,15 +472,15 @@ namespace LicenseManager
         /// </summary>
         public void FillBoxStatus(ref CmContainer cmContainer)
         {
-            var wibu = new WibuLicenseManager(6000459);
+            var wibu = new WibuLicenseManager(Definitions.FIRM_CODE);
 
             wibu.FillBoxStatus(ref cmContainer);
-            cmContainer.IsVisionWhateverCloudContainer = IsVisonWhateverContainer(cmContainer.BoxInfo, 6000459, 87);
+            cmContainer.IsVisionWhateverCloudContainer = IsVisonWhateverContainer(cmContainer.BoxInfo, Definitions.FIRM_CODE, 87);
         }
 
         public CmContainer[] ListAllLocalCmContainers()
         {
-            var wibu = new WibuLicenseManager(6000459);
+            var wibu = new WibuLicenseManager(Definitions.FIRM_CODE);
             return wibu.ListAllLocalCmContainersWithStatus();
         }
 
@@ -648,10 +648,10 @@ namespace LicenseManager
         public async Task<bool> UpdateCertifiedTimeAsync(string serverName, CmBoxInfo boxInfo, Logger logger)
         {
             logger.Info($"***UpdateCertifiedTime for {boxInfo.BoxMask}-{boxInfo.SerialNumber} on server {serverName}");
-            var hcmse = GetBoxHCMSysEntry(serverName, boxInfo.BoxMask, boxInfo.SerialNumber, 100321);
+            var hcmse = GetBoxHCMSysEntry(serverName, boxInfo.BoxMask, boxInfo.SerialNumber, Definitions.FIRM_CODE_2015);
             if (hcmse == null)
             { // HACK: if fc 100321 fails, use 6000459
-                hcmse = GetBoxHCMSysEntry(serverName, boxInfo.BoxMask, boxInfo.SerialNumber, 6000459);
+                hcmse = GetBoxHCMSysEntry(serverName, boxInfo.BoxMask, boxInfo.SerialNumber, Definitions.FIRM_CODE);
 
             }
             if (hcmse != null)
