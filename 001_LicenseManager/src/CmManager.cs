@@ -1148,7 +1148,7 @@ namespace LicenseManager
                 Ctrl = CmAccess.Option.Force |
                        CmAccess.Option.NoUserLimit,
                 SerialNumber = mBoxInfo.SerialNumber,
-                BoxMask = (ushort) mBoxInfo.BoxMask,
+                BoxMask = mBoxInfo.BoxMask,
                 FirmCode = mBoxEntry.FirmCode,
                 ProductCode = mBoxEntry.ProductCode,
                 FeatureCode = mBoxEntry.FeatureMap,
@@ -1912,7 +1912,7 @@ namespace LicenseManager
             MemoryStream memoryStream = new MemoryStream();
             // Create a CryptoStream using the memorystream and the 
             // passed key and initialization vector (IV). 
-            CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream,
+            CryptoStream cryptoStream = new CryptoStream(memoryStream,
                 algo.CreateEncryptor(),
                 CryptoStreamMode.Write);
             // Write the byte array to the crypto stream and flush it. 
@@ -1943,7 +1943,7 @@ namespace LicenseManager
 
             MemoryStream memoryStream = new MemoryStream();
             // decrypt data...
-            CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream,
+            CryptoStream cryptoStream = new CryptoStream(memoryStream,
                 algo.CreateDecryptor(),
                 CryptoStreamMode.Write);
             // Write the byte array to the crypto stream and flush it. 
