@@ -376,8 +376,7 @@ namespace LicenseManager
             return Task.Run(async () =>
             {
                     using HttpClient client = new HttpClient();
-                    var blackListUrl = BlacklistUrl;
-                    using var response = await client.GetAsync(blackListUrl);
+                    using var response = await client.GetAsync(BlacklistUrl);
                     var mytext = await response.Content.ReadAsStringAsync();
 
                     // DtdProcessing.Ignore skips DTD declarations instead of throwing on them.
@@ -871,9 +870,7 @@ namespace LicenseManager
             {
                 throw new ArgumentException($"baseProductCode ({baseProductFilter}) must end with '0000'");
             }
-            var productBoxEntriesFile = this.GetBoxEntriesFiltered(boxInfo, server, baseProductFilter, firmCode);
-
-            return productBoxEntriesFile;
+            return this.GetBoxEntriesFiltered(boxInfo, server, baseProductFilter, firmCode);
         }
 
         private CmBoxEntry2[] GetBoxEntriesFiltered(CmBoxInfo boxInfo, string server, ProductFilter baseProductFilter, uint firmCode)
@@ -2398,8 +2395,7 @@ namespace LicenseManager
         {
             var exePath = LicenseAdminDialog.GetCmu32Path();
             var args = $"--clear-serversearchlist";
-            var retValue = LicenseAdminDialog.LaunchCommandLineApp(exePath, args, true, false, out stdOut, out stdError);
-            return retValue;
+            return LicenseAdminDialog.LaunchCommandLineApp(exePath, args, true, false, out stdOut, out stdError);
         }
 
         /// <summary>
@@ -2614,8 +2610,7 @@ namespace LicenseManager
             return Task.Run(async () =>
             {
                 using HttpClient client = new HttpClient();
-                var versionInfoUrl = VersionInfoUrl;
-                using var response = await client.GetAsync(versionInfoUrl);
+                using var response = await client.GetAsync(VersionInfoUrl);
                 var mytext = await response.Content.ReadAsStringAsync();
 
                 XmlReaderSettings xmlReaderSettings = new XmlReaderSettings

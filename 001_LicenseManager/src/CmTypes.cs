@@ -325,8 +325,7 @@ namespace LicenseManager
             this.ProductCode = license.ProductCode;
             // Only the serial string from the license is parsed here, so server, version and box
             // info stay null.
-            CmContainer box = new CmContainer(license.Box);
-            this.CmContainer = box;
+            this.CmContainer = new CmContainer(license.Box);
             this.EffectiveExpirationTime = null;
             this._totalLicenses = 0;
             this._availableLicenses = 0;

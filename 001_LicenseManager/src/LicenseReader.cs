@@ -250,8 +250,7 @@ namespace LicenseManager
                      * GetAllBoxEntriesByFirmCode and not GetBoxEntries! (verified: it is always 0)
                      * So use the information that comes from GetAllBoxEntriesByFirmCode */
                     var prodLic = new License(product, serverName, boxInfo.SerialNumber, boxInfo.BoxMask, be.FirmUpdateCounter, actId);
-                    var currenProductLicence = new ProductLicense(prodLic, actId);
-                    resultList.Add(currenProductLicence);
+                    resultList.Add(new ProductLicense(prodLic, actId));
                     foreach (DRAVOLIAEntryModule ped in product.Modules)
                     {
                         if (StaticProductInformation.ModuleItemCodeBelongsToProductItemCode(baseProductFilter.ProductCode, ped.ProductItemId))
