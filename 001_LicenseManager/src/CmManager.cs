@@ -1060,14 +1060,14 @@ namespace LicenseManager
                             {
                                 refreshedProduct = new ProductLicense(baseLicense, actId);
 
-                                foreach (var po in curProduct.Modules)
+                                foreach (var module in curProduct.Modules)
                                 {
                                     // Integer division drops the last four digits. Example: 20437
                                     // becomes 20000, which is the key of the base license added
                                     // just above.
                                     uint parentPc = curProduct.ProductCode / 10000 * 10000;
                                     string parentKey = curProduct.FeatureMap + parentPc.ToString();
-                                    refreshedProduct.AddModule(new License(baseLicenses[parentKey], po));
+                                    refreshedProduct.AddModule(new License(baseLicenses[parentKey], module));
                                 }
                             }
                         }
@@ -1376,10 +1376,10 @@ namespace LicenseManager
                 {
                     // The admin-data subtype sits in the upper bits of Ctrl. Example: Ctrl 0x30040
                     // gives subtype 3.
-                    var mnt = entryData.Ctrl >> 16;
+                    var adminDataSubtype = entryData.Ctrl >> 16;
                     var entryAdminDataAsString = Encoding.UTF8.GetString(entryData.Data).Substring(0, (int)entryData.DataLen);
                     entryAdminDataAsString = entryAdminDataAsString.TrimEnd('\0');
-                    switch (mnt)
+                    switch (adminDataSubtype)
                     {
                         case 0:
                             {
@@ -1709,7 +1709,7 @@ namespace LicenseManager
                         {
                             // Unknown subtypes below 128 are kept in FutureData. Unknown subtypes
                             // from 128 up are dropped.
-                            if (mnt < 128)
+                            if (adminDataSubtype < 128)
                             {
                                 // do not add reserved information 
                                 data.FutureData.Add(entryAdminDataAsString);
@@ -1789,10 +1789,10 @@ namespace LicenseManager
             }
 
             // Create handle and TCP connection between Vision Client and the found License box
-            var tmp = _cm.CmAccess2(cmasso, cmacc);
+            var hcmse = _cm.CmAccess2(cmasso, cmacc);
 
             LastErrorText = _cm.CmGetLastErrorText();
-            return tmp;
+            return hcmse;
         }
 
         /// <summary>

@@ -143,45 +143,45 @@ namespace LicenseManager
                 {
                     // Integer division by 100 gives the product class, e.g. variant "215" gives 2
                     // and "1034" gives 10.
-                    int ver = int.Parse(v) / 100; // first two digits coding the product class, like 1 for Visum, 2 for  Vissim/Viewer/.....
+                    int productClass = int.Parse(v) / 100; // first two digits coding the product class, like 1 for Visum, 2 for  Vissim/Viewer/.....
                     // Only the first variant whose class matches the currently selected product is
                     // taken; if none matches, ProductVariant stays unset (null).
-                    if (LicenseSelector.ProductIntName == StaticProductInformation.Visum.ProductIntName && ver == 1)
+                    if (LicenseSelector.ProductIntName == StaticProductInformation.Visum.ProductIntName && productClass == 1)
                     {
                         ProductVariant = v;
                         break;
                     }
-                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Vissim.ProductIntName && ver == 2)
+                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Vissim.ProductIntName && productClass == 2)
                     {
                         ProductVariant = v;
                         break;
                     }
-                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Viewer.ProductIntName && ver == 2)
+                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Viewer.ProductIntName && productClass == 2)
                     {
                         ProductVariant = v;
                         break;
                     }
-                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Previewer.ProductIntName && ver == 2)
+                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Previewer.ProductIntName && productClass == 2)
                     {
                         ProductVariant = v;
                         break;
                     }
-                    else if (LicenseSelector.ProductIntName == StaticProductInformation.PreviewerForVisum.ProductIntName && ver == 2)
+                    else if (LicenseSelector.ProductIntName == StaticProductInformation.PreviewerForVisum.ProductIntName && productClass == 2)
                     {
                         ProductVariant = v;
                         break;
                     }
-                    else if (LicenseSelector.ProductIntName == StaticProductInformation.PreviewerForVistro.ProductIntName && ver == 2)
+                    else if (LicenseSelector.ProductIntName == StaticProductInformation.PreviewerForVistro.ProductIntName && productClass == 2)
                     {
                         ProductVariant = v;
                         break;
                     }
-                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Viswalk.ProductIntName && ver == 3)
+                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Viswalk.ProductIntName && productClass == 3)
                     {
                         ProductVariant = v;
                         break;
                     }
-                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Vistro.ProductIntName && ver == 4)
+                    else if (LicenseSelector.ProductIntName == StaticProductInformation.Vistro.ProductIntName && productClass == 4)
                     {
                         ProductVariant = v;
                         break;

@@ -121,9 +121,9 @@ namespace LicenseManager
             if (LicensesToUpdate.Any())
             {
                 result = false;
-                foreach (License procBox in LicensesToUpdate)
+                foreach (License licenseToUpdate in LicensesToUpdate)
                 {
-                    if (procBox.BoxMask == curBox.BoxInfo.BoxMask && procBox.BoxSerial == curBox.BoxInfo.SerialNumber && procBox.FirmCode == firmCode)
+                    if (licenseToUpdate.BoxMask == curBox.BoxInfo.BoxMask && licenseToUpdate.BoxSerial == curBox.BoxInfo.SerialNumber && licenseToUpdate.FirmCode == firmCode)
                     {
                         result = true;
                         break;
@@ -251,11 +251,11 @@ namespace LicenseManager
                      * So use the information that comes from GetAllBoxEntriesByFirmCode */
                     var prodLic = new License(product, serverName, boxInfo.SerialNumber, boxInfo.BoxMask, be.FirmUpdateCounter, actId);
                     resultList.Add(new ProductLicense(prodLic, actId));
-                    foreach (DRAVOLIAEntryModule ped in product.Modules)
+                    foreach (DRAVOLIAEntryModule module in product.Modules)
                     {
-                        if (StaticProductInformation.ModuleItemCodeBelongsToProductItemCode(baseProductFilter.ProductCode, ped.ProductItemId))
+                        if (StaticProductInformation.ModuleItemCodeBelongsToProductItemCode(baseProductFilter.ProductCode, module.ProductItemId))
                         {
-                            resultList.Last().AddModule(new License(prodLic, ped));
+                            resultList.Last().AddModule(new License(prodLic, module));
                         }
                     }
                     continue;
