@@ -18,11 +18,11 @@ namespace LicenseManager
         {
             try
             {
-                XmlSerializer devenvSer = new XmlSerializer(typeof(LicenseNamesConfig));
+                XmlSerializer serializer = new XmlSerializer(typeof(LicenseNamesConfig));
                 // If Serialize throws, the writer is never closed and the file handle stays open
                 // until it is collected.
                 TextWriter writer = new StreamWriter(filePath);
-                devenvSer.Serialize(writer, config);
+                serializer.Serialize(writer, config);
                 writer.Close();
                 writer.Dispose();
             }
@@ -40,8 +40,8 @@ namespace LicenseManager
             {
                 using (StreamReader reader = new StreamReader(filePath))
                 {
-                    XmlSerializer devenvSer = new XmlSerializer(typeof(LicenseNamesConfig));
-                    return (LicenseNamesConfig)devenvSer.Deserialize(reader);
+                    XmlSerializer serializer = new XmlSerializer(typeof(LicenseNamesConfig));
+                    return (LicenseNamesConfig)serializer.Deserialize(reader);
                 }
             }
             catch (Exception)

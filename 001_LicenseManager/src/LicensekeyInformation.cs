@@ -20,10 +20,10 @@ namespace LicenseManager
             // The file lives next to the executable; if the directory name is null the bare file
             // name is used, which resolves against the working directory.
             string filepath = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) ?? string.Empty, LICENSEKEY_INFORMATION_FILENAME);
-            XmlSerializer devenvSer = new XmlSerializer(typeof(LicensekeyInformation));
+            XmlSerializer serializer = new XmlSerializer(typeof(LicensekeyInformation));
             using (TextWriter writer = new StreamWriter(filepath))
             {
-                devenvSer.Serialize(writer, config);
+                serializer.Serialize(writer, config);
             }
         }
 
@@ -33,8 +33,8 @@ namespace LicenseManager
             // Unlike LicenseNamesConfig, a missing or malformed file throws to the caller here.
             using (StreamReader reader = new StreamReader(filepath))
             {
-                XmlSerializer devenvSer = new XmlSerializer(typeof(LicensekeyInformation));
-                return (LicensekeyInformation)devenvSer.Deserialize(reader);
+                XmlSerializer serializer = new XmlSerializer(typeof(LicensekeyInformation));
+                return (LicensekeyInformation)serializer.Deserialize(reader);
             }
         }
     }
